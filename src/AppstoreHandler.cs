@@ -12,6 +12,8 @@ public class AppstoreHandler : MonoBehaviour
         Instance = this;
     }
 
+    public static AppstoreHandler Require() { return Instance; }
+
     public void OnEnable()
     {
         gameObject.name = "~AppstoreHandler";

@@ -91,6 +91,8 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
             None,
             Passive,
             Incentivised,
+            AskAndBuy,
+            Off = None,
         };
         public States ReviewNPI;
         public States MoreGamesNPI;

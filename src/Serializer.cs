@@ -115,6 +115,25 @@ public abstract class Serializer
     }
 
     /// <summary>
+    /// Stored as ticks, so the DateTimeKind is not kept.
+    /// </summary>
+    public bool Serialize(ref DateTime data)
+    {
+        long ticks = data.Ticks;
+        bool written = Serialize(ref ticks);
+        data = new DateTime(ticks);
+        return written;
+    }
+
+    public bool Serialize(ref TimeSpan data)
+    {
+        long ticks = data.Ticks;
+        bool written = Serialize(ref ticks);
+        data = new TimeSpan(ticks);
+        return written;
+    }
+
+    /// <summary>
     /// Returns the value read when reading, and the value given when writing.
     /// </summary>
     public bool SerializeInline(bool value) { Serialize(ref value); return value; }

@@ -109,8 +109,8 @@ public class Stage : MonoBehaviour
                     continue;
                 }
 
-                // Only towers whose golden state is not Disabled show buffed particles.
-                if (tower.Type.GoldenState != TowerType.GoldenStates.Disabled && Time.time > (float)this.towerEmit[i])
+                // Only towers whose golden state is Enabled show buffed particles.
+                if (tower.Type.GoldenState == TowerType.GoldenStates.Enabled && Time.time > (float)this.towerEmit[i])
                 {
                     this.BuffedParticles.Emit(new ParticleSystem.EmitParams
                     {
@@ -322,6 +322,8 @@ public class Stage : MonoBehaviour
 
         return grunts[i].Grunt;
     }
+
+    public static GruntType SelectChance(GruntType[] grunts, float rnd = -1f) => SelectChance(grunts, 0, grunts.Length, rnd);
 
     /// <summary>
     /// Same weighted pick, limited to indices start to end - 1.
@@ -624,7 +626,7 @@ public class Stage : MonoBehaviour
 
     /// <summary>
     /// Income is grunt income times the production factor, doubled for a buffed killer and doubled
-    /// again unless its golden state is Disabled. For example, 10 × 1.5 × 2 × 2 = 60.
+    /// again if its golden state is Enabled. For example, 10 × 1.5 × 2 × 2 = 60.
     /// </summary>
     public void NotifyDeath(Tower killer, Grunt grunt)
     {
@@ -636,7 +638,7 @@ public class Stage : MonoBehaviour
                 income *= 2;
             }
 
-            if (killer.Type != null && killer.Type.GoldenState != TowerType.GoldenStates.Disabled)
+            if (killer.Type != null && killer.Type.GoldenState == TowerType.GoldenStates.Enabled)
             {
                 income *= 2;
             }

@@ -180,6 +180,11 @@ public class Track : MonoBehaviour {
 			float phi = dst / Mathf.Abs(Radius);
 			return v * Mathf.Cos(phi) + n * Mathf.Sin(phi);
 		}
+
+		public void GetPosDirAt( float dst, out Vector2 pos, out Vector2 dir ) {
+			pos = GetAt( dst );
+			dir = DirectionAt( dst );
+		}
 	}
 
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// An alien-mode entity that limits which enemies it may pick. AlienStage.GetNearestEnemey asks
+/// it about each candidate.
+/// </summary>
+public interface IAlienTargeter
+{
+    bool CanTarget(AlienEntity candidate);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Told when the last finger lifts.
+/// </summary>
+public interface IInteractionEnd
+{
+	void EndInteraction(Performance performance);
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// A parsed routine: its instructions in file order.
+/// </summary>
+public class Routine
+{
+    public readonly Instruction[] Instructions;
+
+    public Routine(Instruction[] instructions)
+    {
+        Instructions = instructions;
+    }
+}

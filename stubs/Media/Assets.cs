@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine: Resources (blank placeholder assets), TextAsset, Gizmos (inert), and the UnityEngine.Rendering/Serialization namespaces.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        private static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
+
+        // No assets ship here: each path gives one blank object of the asked type, named after the path.
+        public static T Load<T>(string path) where T : Object
+        {
+            Object o;
+            if (!loaded.TryGetValue((path, typeof(T)), out o) || o == null)
+            {
+                o = (Object)Activator.CreateInstance(typeof(T), true);
+                o.name = path.Substring(path.LastIndexOf('/') + 1);
+                loaded[(path, typeof(T))] = o;
+            }
+            return (T)o;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() : this("") { }
+
+        public TextAsset(string text) { this.text = text ?? ""; }
+
+        public string text { get; }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode
+    {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3,
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
+    public class FormerlySerializedAsAttribute : Attribute
+    {
+        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+
+        public string oldName { get; }
+    }
+}
