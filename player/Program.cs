@@ -12,6 +12,11 @@ public static class Program
     public static readonly (string name, Action create)[] Scenes =
     {
         ("Main", MainScene.Create),
+        ("EarthGlobe", EarthGlobeScene.Create),
+        ("MenuScene", MenuScene.Create),
+        ("DVLMode", DVLModeScene.Create),
+        ("BlackHoleData", BlackHoleDataScene.Create),
+        ("AlienHomeWorld", AlienHomeWorldScene.Create),
     };
 
     public static void Start()

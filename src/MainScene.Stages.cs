@@ -181,7 +181,9 @@ public static partial class MainScene
 
         var spawner = Obj<SpawnerTimed>("Spawner", stage.transform);
         spawner.GruntTypes = grunts;
-        spawner.Interval = new Repeater(1, 0);
+        // A grunt a frame, picked among the stage's six types, so a tower finds one of its own type
+        // each time it fires (eight towers of one type take four a second).
+        spawner.Interval = new Repeater(0.03f, 0);
         spawner.Stage = stage;
         stage.Spawner = spawner;
 

@@ -59,8 +59,16 @@ public static partial class MainScene
         bounds.FullRT = canvasRT;
         cameras.CameraBounds = new UICameraBounds[] { bounds };
 
-        CreateGameUI(canvasRT);
-        CreateMenu(canvasRT);
+        // A banner at the top of the screen pushes the UI down: the buffer space's top edge follows
+        // the banner's height, and its backing fills the room above it.
+        var adSpace = UI<UIAdBufferSpace>("AdBufferSpace", canvasRT);
+        adSpace.BufferBacking = Img("BufferBacking", adSpace.transform);
+        adSpace.BufferBacking.rectTransform.anchorMin = new Vector2(0, 1);
+        adSpace.BufferBacking.rectTransform.offsetMax = new Vector2(0, 200);
+        var uiRT = (RectTransform)adSpace.transform;
+
+        CreateGameUI(uiRT);
+        CreateMenu(uiRT);
         CreateCodeItems();
         gameUI.MenuUI = ui.Menu;
 
@@ -160,9 +168,6 @@ public static partial class MainScene
         CreateRank(earth);
         CreateBlackHoleUI(earth);
         CreateCoinPerDay(earth);
-
-        var adSpace = UI<UIAdBufferSpace>("AdBufferSpace", t);
-        adSpace.BufferBacking = Img("BufferBacking", adSpace.transform);
     }
 
     static void CreateDropPodProgress(UIGEarth earth)
@@ -350,9 +355,8 @@ public static partial class MainScene
     static UISTowers CreateTowersTab(Transform parent)
     {
         var shop = CreateTab<UISTowers>("TowerShop", parent, '2', ui.StoreButton, "CloseStore", out ui.StoreClose);
-        // The tutorial asks for the grid as a LayoutGroup. The stand-in has no grid layout, so the
-        // one concrete LayoutGroup (which leaves its children where they are) holds the rows.
-        var grid = UI<UICameraBounds>("TowerShopGrid", shop.transform);
+        // The tutorial asks for the grid as a LayoutGroup.
+        var grid = UI<GridLayoutGroup>("TowerShopGrid", shop.transform);
         ui.StoreLayout = grid;
         ui.StoreGrid = (RectTransform)grid.transform;
         shop.ItemListParent = ui.StoreGrid;
@@ -645,8 +649,10 @@ public static partial class MainScene
         var p = settings.Panel;
         settings.SLD_MusicVolume = Sld("MusicVolume", p, settings.MusicVolume_Changed);
         settings.SLD_SoundVolume = Sld("SoundVolume", p, settings.SoundVolume_Changed);
-        settings.TGL_ScreenShake = Tgl("ScreenShake", p, settings.ScreenShake_Changed);
-        settings.TGL_BannerNotif = Tgl("Notifications", p, settings.Notifications_Changed);
+        // The toggles start as the settings do by default, so opening the panel on a new game
+        // fires no change handler (each would count as a tap of the code pattern).
+        settings.TGL_ScreenShake = Tgl("ScreenShake", p, settings.ScreenShake_Changed, true);
+        settings.TGL_BannerNotif = Tgl("Notifications", p, settings.Notifications_Changed, true);
         settings.TGL_BannerAds = Tgl("BannerAds", p, settings.BannerAds_Changed);
         settings.BTN_Reset = Btn("ResetGame", p, menu.BeginReset, "Reset game");
         Btn("CloseSettings", p, () => ui.Settings.gameObject.SetActive(false), "Close");

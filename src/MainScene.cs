@@ -104,6 +104,10 @@ public static partial class MainScene
         // Idle income is collected for at most 8 hours away; one coin is paid per calendar day.
         stats.MaxCollectionTime = 8 * 60 * 60;
         stats.DailyCoins = 1;
+        // A drag across drop pods opens them; a merge by hand is followed by up to five automatic
+        // merges with the nearest tower of the new type.
+        stats.EnableDragOpenGesture = true;
+        stats.ComboTower = 5;
         game.Stats = stats;
 
         game.Persistence = go.AddComponent<Persistence>();
@@ -321,10 +325,11 @@ public static partial class MainScene
         return btn;
     }
 
-    static Toggle Tgl(string name, Transform parent, UnityAction<bool> onChanged)
+    static Toggle Tgl(string name, Transform parent, UnityAction<bool> onChanged, bool isOn = false)
     {
         var img = Img(name, parent);
         var tgl = img.gameObject.AddComponent<Toggle>();
+        tgl.isOn = isOn;
         tgl.targetGraphic = img;
         Img("Checkmark", img.transform);
         Label("Label", img.transform, name);

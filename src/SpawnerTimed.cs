@@ -17,6 +17,7 @@ public class SpawnerTimed : Spawner
             type.Create(Stage);
             Interval.Trigger(0.5f);
         }
+        Interval.Update(System.TimeSpan.FromSeconds(Time.deltaTime));
         base.Update();
     }
 }

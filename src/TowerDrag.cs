@@ -103,8 +103,8 @@ public class TowerDrag : MonoBehaviour, IInteractionBegin, IInteractionUpdate, I
 
 		var entity = GetEntityUnderRay<StageEntity>(mray);
 		// With force touch enabled, a press on empty space is kept so that a hard press can start
-		// a buff drag.
-		if (entity == null && !Game.EnableForceTouch)
+		// a buff drag. On an alien stage it is kept too: a tap there sets the units' target.
+		if (entity == null && !Game.EnableForceTouch && !(stage is AlienStage))
 		{
 			performance.Defer(true);
 			return;

@@ -15,6 +15,17 @@ public class UIMissions : MonoBehaviour
     /// </summary>
     public int DismissedClaimables { get; private set; }
 
+    /// <summary>
+    /// A store action row hides itself unless shown; each mission shows until it is claimed once.
+    /// </summary>
+    public void OnEnable()
+    {
+        for (int i = 0; i < Missions.Length; i++)
+        {
+            Missions[i].ShowToLevel(1);
+        }
+    }
+
     public int GetClaimableCount()
     {
         int count = 0;

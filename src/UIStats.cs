@@ -50,7 +50,7 @@ public class UIStats : UITab
         // MaxTowerId 4 gives 5 rows. Extra rows are removed from the end.
         int count = TowerShop.MaxTowerId + 1;
 
-        while (Items.Count < count && Items.Count < TowerShop.AllTowerTypes.Length)
+        while (Items.Count < count && Items.Count < Towers.Length)
         {
             UISTowers_Item item = UnityExt.Instantiate(ItemPrefab, ItemListParent, true, false);
             item.SetValue(new UISTowers.Item(TowerShop, Items.Count));

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -20,7 +23,52 @@ public sealed class Play
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Dir);
         Environment.SetEnvironmentVariable("CLOUD_SAVE_PATH", cloud ?? Path.Combine(Dir, "cloud"));
         Console.SetOut(console);
+        ReloadStatics();
         Program.Start();
+    }
+
+    static List<(FieldInfo field, object value)> statics;
+
+    /// <summary>
+    /// Each start of the player is a new process. Within one test process the game's static fields are put
+    /// back to their values from before the first start, as a new process (Unity's domain reload) has them.
+    /// </summary>
+    static void ReloadStatics()
+    {
+        if (statics == null)
+        {
+            statics = new List<(FieldInfo, object)>();
+            var game = typeof(Game).Assembly;
+            var types = new HashSet<Type>();
+            foreach (var t in game.GetTypes())
+                for (var b = t; b != null && b.Assembly == game; b = b.BaseType)
+                    if (!b.ContainsGenericParameters)
+                        types.Add(b);
+            foreach (var t in types)
+            {
+                RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsLiteral && !f.IsInitOnly)
+                        statics.Add((f, Fresh(f.GetValue(null))));
+            }
+        }
+        foreach (var (field, value) in statics)
+            field.SetValue(null, Fresh(value));
+    }
+
+    /// <summary>A copy of a field's first value, so that what the game changes in it is not kept.</summary>
+    static object Fresh(object value)
+    {
+        if (value == null || value is string || value.GetType().IsValueType || value is UnityEngine.Object)
+            return value;
+        if (value is Array array)
+            return array.Clone();
+        var type = value.GetType();
+        if (type.GetConstructor(new[] { type }) is ConstructorInfo copy)
+            return copy.Invoke(new[] { value });
+        if (value is System.Collections.IEnumerable && type.IsGenericType && type.GetConstructor(new[] { typeof(IEnumerable<>).MakeGenericType(type.GetGenericArguments()[0]) }) is ConstructorInfo fill)
+            return fill.Invoke(new[] { value });
+        return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(null) ?? value;
     }
 
     /// <summary>Runs device commands; returns what they printed.</summary>

@@ -157,10 +157,18 @@ namespace UnityEngine
         {
             var go = FindUI("type", name, o);
             if (go == null) return;
+            var slider = go.GetComponent<Slider>();
+            float v;
+            if (slider != null && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+            {
+                Handle(() => slider.value = v);
+                Engine.Frame();
+                return;
+            }
             var field = go.GetComponent<InputField>();
             if (field == null)
             {
-                o.WriteLine("type: " + name + " is no InputField");
+                o.WriteLine("type: " + name + " is no InputField or Slider (a Slider takes a number)");
                 return;
             }
             Handle(() =>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UI layout (LayoutGroup, LayoutElement); no layout pass is run.
+// Stand-in for the Unity engine: UI layout (LayoutGroup, GridLayoutGroup, LayoutElement); no layout pass is run.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,6 +9,14 @@ namespace UnityEngine.UI
         public abstract void CalculateLayoutInputVertical();
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
+    }
+
+    // The tower shop's grid; no layout pass is run, so its children stay where they are.
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public override void CalculateLayoutInputVertical() { }
+        public override void SetLayoutHorizontal() { }
+        public override void SetLayoutVertical() { }
     }
 
     public class LayoutElement : UIBehaviour

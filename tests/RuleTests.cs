@@ -1,0 +1,125 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Rules of the first commit's utilities that the jobs compute with.</summary>
+public class RuleTests
+{
+    [Fact]
+    public void RepeaterTriggerKeepsTheOvershootCappedAtAFractionOfTheInterval()
+    {
+        var r = new Repeater(2);
+        r.Update(TimeSpan.FromSeconds(2.5));
+        Assert.True(r.Expired);
+        r.Trigger(0.5f);
+        Assert.Equal(0.5f, r.TimeSince, 3);
+        Assert.False(r.Expired);
+
+        r.SetTime(5);
+        r.Trigger(0.5f);
+        Assert.Equal(1f, r.TimeSince, 3);
+    }
+
+    [Fact]
+    public void AnimatedFieldModifiersHoldBackTheirAmountUntilTheirTimeHasPassed()
+    {
+        Engine.Reset();
+        var f = new AnimatedField { Value = 1000 };
+        f.Set();
+        f.Value += 200;
+        f.CreateModifier(100, 0, 1);
+        f.CreateModifier(100, 1, 3);
+        Assert.Equal(1000, f.ValueD);   // both whole: one just started, one in its delay
+        Engine.Run(1.5f);
+        Assert.Equal(1116, f.ValueD);   // the first is spent and dropped; the second holds 5/6 of 100
+        Engine.Run(3);
+        Assert.Equal(1200, f.ValueD);
+    }
+
+    [Fact]
+    public void AnimatedFieldEasesTheShownValueOntoTheTotalWithoutOvershoot()
+    {
+        foreach (var jump in new[] { 1000L, 10000000L })
+        {
+            var f = new AnimatedField();
+            f.Set();
+            f.Value = jump;
+            f.Update(1 / 30f);
+            Assert.InRange(f.ValueD, 1, jump - 1);
+            for (int i = 0; i < 60; i++)
+            {
+                long last = f.ValueD;
+                f.Update(1 / 30f);
+                Assert.InRange(f.ValueD, last, jump);
+            }
+            Assert.Equal(jump, f.ValueD);
+        }
+    }
+
+    [Fact]
+    public void ConstrainAndPowerInOutEachHaveAnExactInverse()
+    {
+        Assert.Equal(2f, Mathf2.Constrain(8, -1, 0), 4);
+        foreach (var v in new[] { -30f, -1.5f, 0.3f, 2f, 8f })
+            Assert.Equal(v, Mathf2.Unconstrain(Mathf2.Constrain(v, 0, 1, 3), 0, 1, 3), 3);
+        // Game.UpdateCamera turns the eased camera position back into time with it.
+        foreach (var t in new[] { 0f, 0.2f, 0.5f, 0.7f, 1f })
+            Assert.Equal(t, Easing.LerpFromPowerInOut(Easing.PowerInOut(0, 1, 3, t), 3), 4);
+    }
+
+    [Fact]
+    public void SoftClampMovesFreelyInsideAndEverLessPastABound()
+    {
+        Assert.Equal(0.75f, Mathf2.SoftClamp(0.5f, 0.25f, 0, 1), 4);
+        float v = 1, step = 1;
+        for (int i = 0; i < 3; i++)
+        {
+            float next = Mathf2.SoftClamp(v, 1, 0, 1);
+            Assert.InRange(next - v, 0.01f, step - 0.01f);
+            step = next - v;
+            v = next;
+        }
+        Assert.Equal(0.5f, Mathf2.SoftClamp(Mathf2.SoftClamp(0.5f, 5, 0, 1), -5, 0, 1), 3);
+    }
+
+    [Fact]
+    public void TextParserReadsRoutineLinesAsTheirReadersDo()
+    {
+        // Speech: the speaker before ':' cut at '<', the text after; the sub-parser stays in its span.
+        var p = new TextParser("Commander<b>: Build  a tower.", 0, -1, true, "");
+        var sub = p.CreateSubUntil(":");
+        Assert.Equal("Commander", sub.TakeUntil("<"));
+        Assert.Equal("b>", sub.TakeString());
+        Assert.Equal("Build  a tower.", p.TakeString());
+
+        // Expression: a failed match leaves the position; the first option that matches wins.
+        var e = new TextParser("TerranTower.Count >= -2.5", 0, -1, true, "");
+        Assert.False(e.Match("Terran.Bot"));
+        Assert.Equal(0, e.I);
+        Assert.True(e.Match("TerranTower.Count"));
+        Assert.Equal(0, e.Match(new[] { ">=", ">" }));
+        Assert.Equal(-2.5f, e.TakeFloat(), 4);
+        Assert.True(e.IsAtEnd);
+
+        // Tap target: an optional '.' after the prefix, a word, an index; no digits gives the default.
+        var t = new TextParser("Alien.TerranPlatform[3]", 0, -1, true, "");
+        Assert.True(t.MatchExp("Alien", '.'));
+        Assert.Equal("TerranPlatform", t.TakeWord());
+        Assert.True(t.Match('['));
+        Assert.Equal(3, t.TakeInt());
+        Assert.Equal(7, t.TakeInt(7));
+        Assert.True(t.Match(']'));
+    }
+
+    [Fact]
+    public void EvalVariableKnowsItsExactType()
+    {
+        EvalVariable i = 3;
+        Assert.True(i.IsType<int>());
+        Assert.False(i.IsType<float>());
+        Assert.Equal(3, i.Get<int>());
+        var c = EvalVariable.Create(new RootValueContainer());
+        Assert.True(c.IsType<IValueContainer>());
+        Assert.False(EvalVariable.Invalid.IsValid);
+    }
+}
