@@ -26,7 +26,11 @@ namespace UnityEngine
                 p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "idle-td");
             dataPath = Path.GetFullPath(p);
             Directory.CreateDirectory(dataPath);
+            hasQuit = false;
         }
+
+        /// <summary>Set by Quit: the player ends after the command that quit.</summary>
+        internal static bool hasQuit;
 
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
@@ -58,7 +62,11 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) => Console.Out.WriteLine("[URL] " + url);
-        public static void Quit() => Console.Out.WriteLine("[Application] Quit");
+        public static void Quit()
+        {
+            Console.Out.WriteLine("[Application] Quit");
+            hasQuit = true;
+        }
     }
 
     public static class Screen

@@ -53,6 +53,24 @@ namespace UnityEngine
             PlayerPrefs.Load();
             SceneManagement.SceneManager.Reset();
             Input.Reset();
+            answers.Clear();
+            GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
+        }
+
+        static readonly List<(int frame, Action answer)> answers = new List<(int, Action)>();
+
+        /// <summary>A service's answer, given at the start of a later frame, as its SDK calls back outside the call.</summary>
+        internal static void Later(int frames, Action answer) => answers.Add((Time.frameCount + frames, answer));
+
+        static void GiveAnswers()
+        {
+            for (int i = 0; i < answers.Count; i++)
+            {
+                if (answers[i].frame > Time.frameCount) continue;
+                Action answer = answers[i].answer;
+                answers.RemoveAt(i--);
+                answer();
+            }
         }
 
         /// <summary>One frame: time, scene loads, input, Start, Update, coroutines and Invokes, LateUpdate, end of frame, Destroy.</summary>
@@ -68,7 +86,7 @@ namespace UnityEngine
             Time.Advance();
             SceneManagement.SceneManager.BeginFrame();
             Input.BeginFrame();
-            GoogleMobileAds.Api.AdEvents.BeginFrame();
+            GiveAnswers();
 
             int n = behaviours.Count;
             for (int i = 0; i < n; i++)

@@ -33,7 +33,7 @@ namespace UnityEngine
                         return true;
                     case "click" when a.Length > 0:
                         Click(rest, o);
-                        return true;
+                        return !Application.hasQuit;
                     case "type" when a.Length > 0:
                         Type(a[0], rest.Substring(a[0].Length).Trim(), o);
                         return true;
@@ -99,15 +99,19 @@ namespace UnityEngine
             Engine.Frame();
         }
 
-        // The active UI object of that name (or, for "a/b", whose path ends so), else a line saying why not.
+        // The active UI object of that name (or, for "a/b", whose path ends so; "name[N]" is the N-th of several,
+        // from 0), else a line saying why not.
         static GameObject FindUI(string cmd, string name, TextWriter o)
         {
             bool inactive = false;
+            int index = 0, open = name.LastIndexOf('[');
+            if (name.EndsWith("]") && open > 0 && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out index))
+                name = name.Substring(0, open);
             foreach (var go in Engine.GameObjects)
             {
                 if (!(go.transform is RectTransform) || !(name.Contains("/") ? ("/" + PathOf(go)).EndsWith("/" + name) : go.name == name)) continue;
-                if (go.activeInHierarchy) return go;
-                inactive = true;
+                if (go.activeInHierarchy && index-- == 0) return go;
+                inactive |= !go.activeInHierarchy;
             }
             o.WriteLine(cmd + ": " + name + (inactive ? " is inactive" : ": no UI object of that name"));
             return null;

@@ -1,26 +1,12 @@
 // Stand-in for the Google Mobile Ads Unity plugin (legacy GoogleMobileAds.Api): every ad loads and is watched to the end.
 using System;
-using System.Collections.Generic;
 
 namespace GoogleMobileAds.Api
 {
-    // The plugin raises its events from the ad SDK, outside the call that caused them: here on the next
-    // frame, when the engine calls BeginFrame.
+    // The plugin raises its events from the ad SDK, outside the call that caused them: here on the next frame.
     internal static class AdEvents
     {
-        private static List<Action> pending = new List<Action>();
-
-        internal static void Post(Action a) { pending.Add(a); }
-
-        internal static void BeginFrame()
-        {
-            if (pending.Count == 0)
-                return;
-            var due = pending;
-            pending = new List<Action>();
-            foreach (var a in due)
-                a();
-        }
+        internal static void Post(Action a) { UnityEngine.Engine.Later(1, a); }
 
         internal static void Print(string line) { Console.Out.WriteLine("[Ads] " + line); }
     }
@@ -85,6 +71,8 @@ namespace GoogleMobileAds.Api
         private RewardBasedVideoAd() { }
 
         public static RewardBasedVideoAd Instance { get { return instance ?? (instance = new RewardBasedVideoAd()); } }
+
+        internal static void Reset() { instance = null; }
 
         public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;

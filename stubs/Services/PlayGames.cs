@@ -33,7 +33,7 @@ namespace PlayGames
 
         public void SignIn(bool silent, Action<bool> done)
         {
-            Frames.Later(10, () =>
+            Engine.Later(10, () =>
             {
                 IsSignedIn = !silent || File.Exists(SignedInMarker);
                 if (IsSignedIn)
@@ -85,7 +85,7 @@ namespace PlayGames
 
         public void OpenSavedGame(string name, Action<bool> done)
         {
-            Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 Print("saved game " + name + (IsSignedIn ? ": opened" : ": not signed in"));
                 done(IsSignedIn);
@@ -95,7 +95,7 @@ namespace PlayGames
         // Null when signed out, an empty array when nothing was saved yet.
         public void ReadSavedGame(string name, Action<byte[]> done)
         {
-            Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 string path = SavePath(name);
                 byte[] data = !IsSignedIn ? null : File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
@@ -107,7 +107,7 @@ namespace PlayGames
 
         public void WriteSavedGame(string name, byte[] data, string description, TimeSpan playedTime, Action<bool> done)
         {
-            Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 if (IsSignedIn)
                 {
@@ -130,35 +130,5 @@ namespace PlayGames
         private static string SavePath(string name) { return Path.Combine(CloudFolder, name + ".sav"); }
 
         private static void Print(string line) { Console.Out.WriteLine("[PlayGames] " + line); }
-
-        // Runs the service's answers on later frames. It is a scene object, so Engine.Reset drops pending answers.
-        private class Frames : MonoBehaviour
-        {
-            private static Frames current;
-            private readonly List<KeyValuePair<int, Action>> due = new List<KeyValuePair<int, Action>>();
-
-            public static void Later(int frames, Action action)
-            {
-                if (current == null)
-                {
-                    var go = new GameObject("[PlayGames]");
-                    DontDestroyOnLoad(go);
-                    current = go.AddComponent<Frames>();
-                }
-                current.due.Add(new KeyValuePair<int, Action>(Time.frameCount + frames, action));
-            }
-
-            private void Update()
-            {
-                for (int i = 0; i < due.Count; i++)
-                {
-                    if (due[i].Key > Time.frameCount)
-                        continue;
-                    Action action = due[i].Value;
-                    due.RemoveAt(i--);
-                    action();
-                }
-            }
-        }
     }
 }

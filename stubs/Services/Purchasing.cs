@@ -106,7 +106,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var store = new Store(listener, builder.products);
-            Store.Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 Store.Print("initialised with " + builder.products.Count + " products");
                 listener.OnInitialized(store, store);
@@ -130,7 +130,7 @@ namespace UnityEngine.Purchasing
         {
             ProductDefinition definition = products.Find(p => p.id == productId);
             var product = new Product(definition ?? new ProductDefinition(productId, ProductType.Consumable));
-            Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 if (definition == null)
                 {
@@ -154,7 +154,7 @@ namespace UnityEngine.Purchasing
 
         public void RestoreTransactions(Action<bool> callback)
         {
-            Frames.Later(2, () =>
+            Engine.Later(2, () =>
             {
                 List<ProductDefinition> owned = StandInStore.Paid ? products.FindAll(p => p.type == ProductType.NonConsumable) : new List<ProductDefinition>();
                 Print("restore: " + owned.Count + " products restored");
@@ -165,35 +165,5 @@ namespace UnityEngine.Purchasing
         }
 
         internal static void Print(string line) { Console.Out.WriteLine("[IAP] " + line); }
-
-        // Runs the store's answers on later frames. It is a scene object, so Engine.Reset drops pending answers.
-        internal class Frames : MonoBehaviour
-        {
-            private static Frames current;
-            private readonly List<KeyValuePair<int, Action>> due = new List<KeyValuePair<int, Action>>();
-
-            public static void Later(int frames, Action action)
-            {
-                if (current == null)
-                {
-                    var go = new GameObject("[IAP]");
-                    DontDestroyOnLoad(go);
-                    current = go.AddComponent<Frames>();
-                }
-                current.due.Add(new KeyValuePair<int, Action>(Time.frameCount + frames, action));
-            }
-
-            private void Update()
-            {
-                for (int i = 0; i < due.Count; i++)
-                {
-                    if (due[i].Key > Time.frameCount)
-                        continue;
-                    Action action = due[i].Value;
-                    due.RemoveAt(i--);
-                    action();
-                }
-            }
-        }
     }
 }
