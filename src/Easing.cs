@@ -66,14 +66,14 @@ public static class Easing
     /// <summary>
     /// PowerEase along the straight line from current to target.
     /// </summary>
-    public static Vector2 PowerEase(Vector2 current, Vector2 target, float power, float step, float x = 0)
+    public static Vector2 PowerEase(Vector2 current, Vector2 target, float power, float step)
     {
         Vector2 delta = target - current;
         float d = delta.magnitude;
         if (d <= 0)
             return target;
 
-        return target - delta * (EaseDistance(d, power, step, x) / d);
+        return target - delta * (EaseDistance(d, power, step, 0) / d);
     }
 
     private static float EaseDistance(float d, float power, float step, float x)

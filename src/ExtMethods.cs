@@ -18,11 +18,6 @@ public static class ExtMethods
         return new Vector2(v.x, v.z);
     }
 
-    public static Vector2 YZ(this Vector3 v)
-    {
-        return new Vector2(v.y, v.z);
-    }
-
     /// <summary>
     /// Lifts a ground-plane vector back to 3D at height y: (x, y) becomes (x, y, this.y).
     /// </summary>

@@ -51,11 +51,8 @@ public class Grunt : StageEntity
             return;
         }
 
-        Vector3 pos = GetPositionIn(0);
-        Vector3 dir = GetPositionIn(0.1f) - pos;
-        transform.position = pos;
-        if (dir != Vector3.zero)
-            transform.rotation = Quaternion.LookRotation(dir, Stage.World.up);
+        transform.position = GetPositionIn(0);
+        transform.rotation = Quaternion.LookRotation(Stage.Path.GetDirectionAt(pathProgress), Stage.World.up);
     }
 
     /// <summary>

@@ -3,13 +3,13 @@
 /// </summary>
 public interface IAlienDamageable
 {
-    /// <summary>
-    /// Team.Terran (0) for the player's units, 1 for aliens. A negative team is neutral and never
-    /// targeted.
-    /// </summary>
-    int Team { get; }
+	/// <summary>
+	/// Team.Terran (0) for the player's units, 1 for aliens. A negative team is neutral and never
+	/// targeted.
+	/// </summary>
+	int Team { get; }
 
-    bool IsDead { get; }
+	bool IsDead { get; }
 
-    void TakeDamage(float amount);
+	void TakeDamage(float amount);
 }

@@ -4,5 +4,5 @@
 /// </summary>
 public interface IAlienTargeter
 {
-    bool CanTarget(AlienEntity candidate);
+	bool CanTarget(AlienEntity candidate);
 }

@@ -5,5 +5,5 @@
 /// </summary>
 public static class Team
 {
-    public const int Terran = 0;
+	public const int Terran = 0;
 }

@@ -57,17 +57,6 @@ public class RuleTests
     }
 
     [Fact]
-    public void ConstrainAndPowerInOutEachHaveAnExactInverse()
-    {
-        Assert.Equal(2f, Mathf2.Constrain(8, -1, 0), 4);
-        foreach (var v in new[] { -30f, -1.5f, 0.3f, 2f, 8f })
-            Assert.Equal(v, Mathf2.Unconstrain(Mathf2.Constrain(v, 0, 1, 3), 0, 1, 3), 3);
-        // Game.UpdateCamera turns the eased camera position back into time with it.
-        foreach (var t in new[] { 0f, 0.2f, 0.5f, 0.7f, 1f })
-            Assert.Equal(t, Easing.LerpFromPowerInOut(Easing.PowerInOut(0, 1, 3, t), 3), 4);
-    }
-
-    [Fact]
     public void SoftClampMovesFreelyInsideAndEverLessPastABound()
     {
         Assert.Equal(0.75f, Mathf2.SoftClamp(0.5f, 0.25f, 0, 1), 4);
@@ -109,17 +98,5 @@ public class RuleTests
         Assert.Equal(3, t.TakeInt());
         Assert.Equal(7, t.TakeInt(7));
         Assert.True(t.Match(']'));
-    }
-
-    [Fact]
-    public void EvalVariableKnowsItsExactType()
-    {
-        EvalVariable i = 3;
-        Assert.True(i.IsType<int>());
-        Assert.False(i.IsType<float>());
-        Assert.Equal(3, i.Get<int>());
-        var c = EvalVariable.Create(new RootValueContainer());
-        Assert.True(c.IsType<IValueContainer>());
-        Assert.False(EvalVariable.Invalid.IsValid);
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Xunit;
 
 public class TutorialTests
@@ -12,6 +14,38 @@ public class TutorialTests
     static void ToStore(Play play)
     {
         play.Do("wait 1", "click SpeechText", "wait 3", "touch " + Slot4, "wait 3", "click SpeechText", "wait 1");
+    }
+
+    /// <summary>Taps through the speeches until the screen shows the text; returns that screen.</summary>
+    static string TapUntil(Play play, string text)
+    {
+        for (int i = 0; i < 300; i++)
+        {
+            var screen = play.Screen();
+            if (screen.Contains(text))
+                return screen;
+            play.Do("click SpeechText", "wait 0.2");
+        }
+        Assert.Fail("Never shown: " + text);
+        return null;
+    }
+
+    /// <summary>
+    /// Raises the tower level through the game's merges: the tower of each next type fused, as the auto-merge
+    /// does, with a new one of its type (past the last type, two of the last grow the black hole).
+    /// </summary>
+    static void MergeUpTo(int level)
+    {
+        var game = Game.Instance;
+        for (int id = game.Stats.GameTowerLevel; id < level; id++)
+        {
+            var type = game.GetTowerType(Math.Min(id, 17));
+            var stage = game.Stages.First(s => s.TowerTypes.Contains(type));
+            var tower = stage.Towers.FirstOrDefault(t => t.Type == type) ?? stage.Spawn(type);
+            var other = stage.Spawn(type);
+            stage.GetSlotForTower(other).Unbind(other);
+            stage.Merge(tower, other);
+        }
     }
 
     [Fact]
@@ -77,5 +111,48 @@ public class TutorialTests
         Assert.Contains("Destroying invaders will earn us biomass.", screen);
         Assert.Contains("TapCue: Tap to continue", screen);
         Assert.DoesNotContain("Navigation/Store", screen);
+    }
+
+    [Fact]
+    public void LaterStepsRunInOrderAsTheLevelsRise()
+    {
+        var play = new Play();
+        ToStore(play);
+        // The early steps as the player takes them; then the first automatic pod (slot 7) is opened.
+        play.Do("click Store", "wait 1", "click BuyBio", "wait 1", "click CloseStore", "wait 1", "touch " + Slot7 + " " + Slot4 + " 0.5",
+            "wait 6", "click SpeechText", "wait 1", "click Upgrades", "wait 1", "click BuyTowerDropIn", "wait 4", "click SpeechText", "wait 10",
+            "touch " + Slot7, "wait 2");
+
+        // Level 7 on Orbit with a level 6 tower beside it: the rank-up, the stage buttons, then the starter pack.
+        MergeUpTo(7);
+        var orbit = Game.Instance.Stages[1];
+        orbit.Spawn(orbit.TowerTypes[0]);
+        TapUntil(play, "Command have promoted you to Major!");
+        TapUntil(play, "Don't forget to check back at ground zero");
+        play.Do("click SpeechText", "wait 1", "click PrevStage", "wait 1", "click NextStage", "wait 1");
+        Assert.Contains("StarterPack/Box/Content/StarterTitle/Text: Starter pack", TapUntil(play, "StarterPackBuy"));
+        play.Do("click StarterPackClose", "wait 1");
+
+        // Level 9: the banner-ads prompt opens the settings and holds until the banner is turned on.
+        MergeUpTo(9);
+        TapUntil(play, "Enable banner ads in settings for a 20% boost!");
+        play.Do("click Confirm", "wait 1", "click BannerAds", "wait 1", "click CloseSettings", "click CloseMenu", "wait 1");
+        Assert.Contains("Settings ended", play.Log);
+
+        // Past level 12 the battle report (the review) is asked for; level 18 makes the black hole.
+        MergeUpTo(18);
+        TapUntil(play, "Congratulations! You've been promoted to Colonel!");
+        TapUntil(play, "Command wants a battle report.");
+        TapUntil(play, "What a glowing endorsement!");
+        Assert.Contains("[URL] market://details", play.Log);
+        TapUntil(play, "A controlled black hole, thanks to our newly promoted General!");
+
+        // At its full level 21 the singularity is re-created; the restart steps follow.
+        MergeUpTo(21);
+        TapUntil(play, "Only one way to find out right General?");
+        play.Do("click SpeechText", "wait 1", "click Recreate", "wait 1", "click RecreateYes", "wait 1");
+        TapUntil(play, "What the hell just happened?");
+        TapUntil(play, "All biomass production is now 10% faster!");
+        Assert.DoesNotContain("[Exception]", play.Log);
     }
 }

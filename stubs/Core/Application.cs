@@ -35,7 +35,6 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => true;
         public static int targetFrameRate { get; set; } = -1;
 
         public static SystemLanguage systemLanguage
@@ -105,7 +104,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         LeftShift = 304
     }

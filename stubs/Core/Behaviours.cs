@@ -33,15 +33,8 @@ namespace UnityEngine
             if (routine != null && routine.owner == this) routine.done = true;
         }
 
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-
         /// <summary>Calls the parameterless method of that name (any visibility) after the delay.</summary>
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
-
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 
     public class YieldInstruction

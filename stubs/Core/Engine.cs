@@ -279,7 +279,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb)
             {
                 StopCoroutines(mb);
-                CancelInvokes(mb, null);
+                CancelInvokes(mb);
             }
         }
 
@@ -441,11 +441,7 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour owner, string name, float delay) => invokes.Add((owner, name, Time.now + delay));
 
-        internal static void CancelInvokes(MonoBehaviour owner, string name)
-            => invokes.RemoveAll(v => v.owner == (object)owner && (name == null || v.name == name));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-            => invokes.Any(v => v.owner == (object)owner && (name == null || v.name == name));
+        internal static void CancelInvokes(MonoBehaviour owner) => invokes.RemoveAll(v => v.owner == (object)owner);
 
         static void RunInvokes()
         {

@@ -30,7 +30,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool CompareTag(string tag) => this.tag == tag;
@@ -55,13 +54,6 @@ namespace UnityEngine
             if (activeSelfField == value) return;
             activeSelfField = value;
             Engine.RefreshTree(this);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.GameObjects)
-                if (go.objectName == name && go.activeInHierarchy) return go;
-            return null;
         }
 
         // ---- components ----
@@ -102,14 +94,6 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            var r = new List<T>();
-            foreach (Component c in components)
-                if (c is T t) r.Add(t);
-            return r.ToArray();
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);

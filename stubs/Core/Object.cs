@@ -51,12 +51,6 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj == null) return;
-            Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -96,25 +90,15 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        public static Object Instantiate(Object original) => Clone(original, null, false, false, default, default);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, false, default, default);
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-            => Clone(original, parent, instantiateInWorldSpace, false, default, default);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-            => Clone(original, null, false, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Clone(original, parent, false, true, position, rotation);
+            => Clone(original, parent, instantiateInWorldSpace);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
             => (T)Instantiate((Object)original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Instantiate((Object)original, position, rotation, parent);
 
-        static Object Clone(Object original, Transform parent, bool worldStays, bool posed, Vector3 pos, Quaternion rot)
+        static Object Clone(Object original, Transform parent, bool worldStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -135,13 +119,7 @@ namespace UnityEngine
             root.name = src.name + "(Clone)";
 
             Transform t = root.transform, st = src.transform;
-            if (posed)
-            {
-                t.SetParentRaw(parent);
-                t.position = pos;
-                t.rotation = rot;
-            }
-            else if (parent == null || worldStays)
+            if (parent == null || worldStays)
             {
                 t.localPosition = st.position;
                 t.localRotation = st.rotation;

@@ -75,17 +75,5 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-4f) return v.normalized;
-                }
-            }
-        }
     }
 }

@@ -3,21 +3,19 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double now, unscaledNow, levelLoadTime;
+        internal static double now, levelLoadTime;
 
         public static float time => (float)now;
         public static float deltaTime { get; internal set; } = Engine.FrameTime;
         public static float unscaledDeltaTime { get; internal set; } = Engine.FrameTime;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)unscaledNow;
+        public static float realtimeSinceStartup => (float)now;
         public static float timeSinceLevelLoad => (float)(now - levelLoadTime);
-        public static float timeScale { get; set; } = 1f;
 
         internal static void Reset()
         {
-            now = unscaledNow = levelLoadTime = 0;
+            now = levelLoadTime = 0;
             frameCount = 0;
-            timeScale = 1f;
             deltaTime = unscaledDeltaTime = Engine.FrameTime;
         }
 
@@ -25,9 +23,8 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = Engine.FrameTime;
-            deltaTime = Engine.FrameTime * timeScale;
+            deltaTime = Engine.FrameTime;
             now += deltaTime;
-            unscaledNow += unscaledDeltaTime;
         }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 
         float m_FieldOfView = 60f;
         Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-        float m_Aspect = -1f;
         Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
 
@@ -52,16 +51,14 @@ namespace UnityEngine
         public int pixelWidth { get { return (int)pixelRect.width; } }
         public int pixelHeight { get { return (int)pixelRect.height; } }
 
-        // The pixel rect's width over height, unless set.
+        // The pixel rect's width over height.
         public float aspect
         {
             get
             {
-                if (m_Aspect > 0f) return m_Aspect;
                 var p = pixelRect;
                 return p.height > 0f ? p.width / p.height : 1f;
             }
-            set { m_Aspect = value; }
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)

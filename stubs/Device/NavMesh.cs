@@ -27,8 +27,8 @@ namespace UnityEngine.AI
         Vector3 m_Destination;
         Vector3 m_Velocity;
 
-        public float speed { get { return m_Speed; } set { m_Speed = value; } }
-        public float angularSpeed { get { return m_AngularSpeed; } set { m_AngularSpeed = value; } }
+        public float speed { get { return m_Speed; } }
+        public float angularSpeed { get { return m_AngularSpeed; } }
         public float stoppingDistance { get { return m_StoppingDistance; } set { m_StoppingDistance = value; } }
         public bool updateRotation { get { return m_UpdateRotation; } set { m_UpdateRotation = value; } }
         public bool isStopped { get { return m_IsStopped; } set { m_IsStopped = value; } }

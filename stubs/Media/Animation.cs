@@ -92,10 +92,10 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get { return m_Time; } set { m_Time = value; } }
-        public float value { get { return m_Value; } set { m_Value = value; } }
-        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+        public float time { get { return m_Time; } }
+        public float value { get { return m_Value; } }
+        public float inTangent { get { return m_InTangent; } }
+        public float outTangent { get { return m_OutTangent; } }
     }
 
     // Serializable with its keys, so Instantiate copies it like Unity does.
@@ -167,14 +167,6 @@ namespace UnityEngine
         // Unity's new gradient: opaque white throughout.
         [SerializeField] private GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] private GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = (GradientColorKey[])colorKeys.Clone();
-            this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-            Array.Sort(this.colorKeys, (a, b) => a.time.CompareTo(b.time));
-            Array.Sort(this.alphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
 
         // Linear blend between the keys around time, colour and alpha keyed separately.
         public Color Evaluate(float time)

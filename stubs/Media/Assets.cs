@@ -33,7 +33,6 @@ namespace UnityEngine
 
     public static class Gizmos
     {
-        public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
@@ -41,24 +40,17 @@ namespace UnityEngine
     }
 }
 
+// These two namespaces only have to exist: src names them in `using` lines and uses nothing in them.
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
-        Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3,
     }
 }
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-
-        public string oldName { get; }
     }
 }

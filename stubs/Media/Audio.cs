@@ -1,20 +1,14 @@
-// Stand-in for the Unity engine: audio sources, clips, the listener and UnityEngine.Audio mixers (inert, storing what is set).
+// Stand-in for the Unity engine: audio sources, the listener and UnityEngine.Audio mixers (inert, storing what is set).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
 
         public void Play() { }
-    }
-
-    public class AudioClip : Object
-    {
-        internal AudioClip() { }
     }
 
     public class AudioListener : Behaviour
@@ -28,7 +22,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private readonly Dictionary<string, AudioMixerSnapshot> snapshots = new Dictionary<string, AudioMixerSnapshot>();
-        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 
         internal AudioMixer() { }
 
@@ -39,17 +32,6 @@ namespace UnityEngine.Audio
             if (!snapshots.TryGetValue(name, out s))
                 snapshots[name] = s = new AudioMixerSnapshot { name = name };
             return s;
-        }
-
-        public bool SetFloat(string name, float value)
-        {
-            parameters[name] = value;
-            return true;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            return parameters.TryGetValue(name, out value);
         }
     }
 

@@ -6,15 +6,11 @@ namespace UnityEngine
         private bool emissionEnabled = true;
         // Unity's default emission: 10 particles a second.
         private MinMaxCurve emissionRate = new MinMaxCurve(10f);
-        private bool playing;
 
         // A view on this system, as in Unity: setting a property on a copy changes the system.
         public EmissionModule emission { get { return new EmissionModule(this); } }
 
-        public bool isPlaying { get { return playing; } }
-
-        public void Play() { playing = true; }
-        public void Stop() { playing = false; }
+        public void Play() { }
 
         public void Emit(int count) { }
         public void Emit(EmitParams emitParams, int count) { }
@@ -35,13 +31,11 @@ namespace UnityEngine
             public MinMaxCurve rateOverTime
             {
                 get { return system.emissionRate; }
-                set { system.emissionRate = value; }
             }
 
             public MinMaxCurve rate
             {
                 get { return rateOverTime; }
-                set { rateOverTime = value; }
             }
         }
 
@@ -57,8 +51,6 @@ namespace UnityEngine
 
             public float constantMin { get; set; }
             public float constantMax { get; set; }
-
-            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
         public struct EmitParams

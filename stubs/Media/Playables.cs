@@ -4,7 +4,6 @@ namespace UnityEngine.Playables
     public enum DirectorWrapMode
     {
         Hold = 0,
-        Loop = 1,
         None = 2,
     }
 

@@ -43,7 +43,6 @@ namespace UnityEngine
                 sharedMaterial = inst;
                 return inst;
             }
-            set { sharedMaterial = value; }
         }
     }
 
@@ -53,7 +52,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
     }
@@ -61,7 +59,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private HashSet<string> keywords = new HashSet<string>();
         internal Renderer owner;
 
         internal Material()
@@ -82,7 +79,6 @@ namespace UnityEngine
             shader = source.shader;
             mainTexture = source.mainTexture;
             colors = new Dictionary<string, Color>(source.colors);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Shader shader { get; set; }
@@ -102,9 +98,7 @@ namespace UnityEngine
             return colors.TryGetValue(name, out c) ? c : default(Color);
         }
 
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+        public void EnableKeyword(string keyword) { }
     }
 
     public class Shader : Object

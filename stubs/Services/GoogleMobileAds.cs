@@ -44,12 +44,6 @@ namespace GoogleMobileAds.Api
     public enum AdPosition
     {
         Top,
-        Bottom,
-        TopLeft,
-        TopRight,
-        BottomLeft,
-        BottomRight,
-        Center,
     }
 
     public class Reward : EventArgs
@@ -60,7 +54,7 @@ namespace GoogleMobileAds.Api
 
     public class AdFailedToLoadEventArgs : EventArgs
     {
-        public string Message { get; set; }
+        public string Message { get; }
     }
 
     public class RewardBasedVideoAd

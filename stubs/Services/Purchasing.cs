@@ -16,7 +16,6 @@ namespace UnityEngine.Purchasing
     {
         Consumable,
         NonConsumable,
-        Subscription,
     }
 
     public enum PurchaseProcessingResult

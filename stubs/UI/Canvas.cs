@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Place(); } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; Place(); } }
-        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; Place(); } }
 
         // Every root canvas, once a frame (the camera or the scaler may have changed).
         internal static void PlaceAll()

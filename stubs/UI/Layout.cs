@@ -25,6 +25,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_FlexibleHeight = -1f;
 
         public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
+        public float flexibleHeight { get { return m_FlexibleHeight; } }
     }
 }
