@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.AI;
+using static MainScene;
 
 /// <summary>
 /// The additive scene "AlienHomeWorld", created in code as the scene file would hold it: the
@@ -144,18 +145,6 @@ public static class AlienHomeWorldScene
         var laser = Obj<TELaser>("Laser", parent);
         laser.Visuals = new Transform[0];
         return laser;
-    }
-
-    static GameObject Obj(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
-    static T Obj<T>(string name, Transform parent) where T : Component
-    {
-        return Obj(name, parent).AddComponent<T>();
     }
 
     /// <summary>

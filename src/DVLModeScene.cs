@@ -1,6 +1,6 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using static MainScene;
 
 /// <summary>
 /// The additive scene "DVLMode", created in code: the developer panel (UIDVLMode) with its
@@ -9,8 +9,6 @@ using UnityEngine.UI;
 /// </summary>
 public static class DVLModeScene
 {
-    const int LayerUI = 5;
-
     public static void Create()
     {
         var panel = Rect("DVLMode", null).gameObject.AddComponent<UIDVLMode>();
@@ -24,33 +22,5 @@ public static class DVLModeScene
         tgl.targetGraphic = tglImg;
         Label("Label", tgl.transform, "Ad test");
         panel.TGL_Ads = tgl;
-    }
-
-    static RectTransform Rect(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.layer = LayerUI;
-        var rt = go.AddComponent<RectTransform>();
-        if (parent != null)
-            rt.SetParent(parent, false);
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.offsetMin = Vector2.zero;
-        rt.offsetMax = Vector2.zero;
-        return rt;
-    }
-
-    static void Label(string name, Transform parent, string text)
-    {
-        Rect(name, parent).gameObject.AddComponent<Text>().text = text;
-    }
-
-    static void Btn(string name, Transform parent, UnityAction onClick, string label)
-    {
-        var img = Rect(name, parent).gameObject.AddComponent<Image>();
-        var btn = img.gameObject.AddComponent<Button>();
-        btn.targetGraphic = img;
-        Label("Text", img.transform, label);
-        btn.onClick.AddPersistentListener(onClick);
     }
 }

@@ -238,7 +238,7 @@ public static partial class MainScene
 
     #region Helpers
 
-    static GameObject Obj(string name, Transform parent)
+    internal static GameObject Obj(string name, Transform parent)
     {
         var go = new GameObject(name);
         if (parent != null)
@@ -246,7 +246,7 @@ public static partial class MainScene
         return go;
     }
 
-    static T Obj<T>(string name, Transform parent) where T : Component
+    internal static T Obj<T>(string name, Transform parent) where T : Component
     {
         return Obj(name, parent).AddComponent<T>();
     }
@@ -261,7 +261,7 @@ public static partial class MainScene
     /// <summary>
     /// A UI object stretched over its parent.
     /// </summary>
-    static RectTransform Rect(string name, Transform parent)
+    internal static RectTransform Rect(string name, Transform parent)
     {
         var go = new GameObject(name);
         go.layer = LayerUI;
@@ -297,7 +297,7 @@ public static partial class MainScene
         return UI<Image>(name, parent);
     }
 
-    static Text Label(string name, Transform parent, string text = "")
+    internal static Text Label(string name, Transform parent, string text = "")
     {
         var t = UI<Text>(name, parent);
         t.text = text;
@@ -307,7 +307,7 @@ public static partial class MainScene
     /// <summary>
     /// A button with an Image as its target graphic and a child Text, clicked by its name.
     /// </summary>
-    static Button Btn(string name, Transform parent, UnityAction onClick, string label = null)
+    internal static Button Btn(string name, Transform parent, UnityAction onClick, string label = null)
     {
         var img = Img(name, parent);
         var btn = img.gameObject.AddComponent<Button>();

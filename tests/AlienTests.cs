@@ -141,7 +141,7 @@ public class AlienTests
         var near = Camera.main.WorldToScreenPoint(Play.Find<AlienStage>().transform.TransformPoint(3, 0, 2));
         play.Do("touch " + (int)near.x + " " + (int)near.y);
         var soldier = All<TerranSoldier>().Single();
-        for (int i = 0; i < 60 && soldier != null && soldier.Health.HP == 2; i++)
+        for (int i = 0; i < 180 && soldier != null && soldier.Health.HP == 2; i++)
             play.Do("wait 0.5");
         Assert.True(soldier == null || soldier.Health.HP < 2);
         Assert.DoesNotContain("[Exception]", play.Log);

@@ -22,11 +22,14 @@ public sealed class Play
         Dir = dir ?? Path.Combine(Path.GetTempPath(), "idle-td-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Dir);
         Environment.SetEnvironmentVariable("CLOUD_SAVE_PATH", cloud ?? Path.Combine(Dir, "cloud"));
+        // Each start gets its own seed, the same from run to run.
+        Environment.SetEnvironmentVariable("RANDOM_SEED", (++starts).ToString());
         Console.SetOut(console);
         ReloadStatics();
         Program.Start();
     }
 
+    static int starts;
     static List<(FieldInfo field, object value)> statics;
 
     /// <summary>

@@ -48,7 +48,9 @@ namespace UnityEngine
             inEndOfFrame = InFrame = false;
             ActiveScene = null;
             Time.Reset();
-            Random.InitState(System.Environment.TickCount); // a new seed each launch, as Unity
+            // A new seed each launch, as Unity; RANDOM_SEED makes a launch repeatable.
+            string seed = Environment.GetEnvironmentVariable("RANDOM_SEED");
+            Random.InitState(string.IsNullOrEmpty(seed) ? Environment.TickCount : int.Parse(seed));
             Application.Refresh();
             PlayerPrefs.Load();
             SceneManagement.SceneManager.Reset();
