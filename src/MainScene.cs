@@ -354,7 +354,7 @@ public static partial class MainScene
         var img = Img(name, parent);
         var field = img.gameObject.AddComponent<InputField>();
         field.targetGraphic = img;
-        Label("Text", img.transform);
+        field.textComponent = Label("Text", img.transform);
         return field;
     }
 

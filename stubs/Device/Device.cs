@@ -172,7 +172,7 @@ namespace UnityEngine
             var field = go.GetComponent<InputField>();
             if (field == null)
             {
-                o.WriteLine("type: " + name + " is no InputField or Slider (a Slider takes a number)");
+                o.WriteLine("type: " + name + (slider != null ? " is a Slider: it takes a number from 0 to 1" : " is no InputField or Slider"));
                 return;
             }
             Handle(() =>

@@ -93,6 +93,17 @@ namespace UnityEngine.UI
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } }
-        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        // The Text that shows what is in the field.
+        public Text textComponent;
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                m_Text = value ?? "";
+                if (textComponent != null) textComponent.text = m_Text;
+            }
+        }
     }
 }
