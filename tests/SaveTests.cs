@@ -65,8 +65,8 @@ public class SaveTests
         Assert.True(game.ArtilleryBar.FillRect.anchorMax.x < 0.2f);
     }
 
-    [Fact]
-    public void TimeAwayIsReplayedAndCollectedWithDailyCoins()
+    /// <summary>A game past tower level 2, with a turret on Earth that earns while away.</summary>
+    static Play StartWithAThirdTierTurret()
     {
         var play = new Play();
         play.Do("wait 2");
@@ -74,6 +74,14 @@ public class SaveTests
         game.Stages[0].Spawn(game.Stages[0].TowerTypes[2]);
         game.Stages[0].NotifySlotChanged();
         game.Stats.MaxTowerLevel = 2;
+        return play;
+    }
+
+    [Fact]
+    public void TimeAwayIsReplayedAndCollectedWithDailyCoins()
+    {
+        var play = StartWithAThirdTierTurret();
+        var game = Play.Find<Game>();
         var away = DateTime.UtcNow.AddDays(-2);
         game.UpdateTime = away;
         game.Persistence.PerformSave(false);
@@ -94,12 +102,8 @@ public class SaveTests
     [Fact]
     public void ClockSetBackIsCaughtAndReleasedAfterHalfAnHourOfPlay()
     {
-        var play = new Play();
-        play.Do("wait 2");
+        var play = StartWithAThirdTierTurret();
         var game = Play.Find<Game>();
-        game.Stages[0].Spawn(game.Stages[0].TowerTypes[2]);
-        game.Stages[0].NotifySlotChanged();
-        game.Stats.MaxTowerLevel = 2;
         game.UpdateTime = DateTime.UtcNow.AddDays(1);
         game.Stats.ActiveTimeSinceCheat = TimeSpan.FromMinutes(29.5);
         game.Persistence.PerformSave(false);
