@@ -31,6 +31,8 @@ public static class AlienHomeWorldScene
     {
         var root = new GameObject(SR_AlienHome.SceneName);
         var home = root.AddComponent<SR_AlienHome>();
+        // UIGame turns the home world off while Earth is the most recent game page.
+        gameUI.GO_Alien = new GameObject[] { root };
         // Far to the side of the Earth stages, so their camera never sees it.
         root.transform.position = new Vector3(1000, 0, 0);
         material = new Material(Resources.Load<Shader>("Standard"));

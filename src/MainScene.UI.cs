@@ -131,6 +131,7 @@ public static partial class MainScene
 
         // The Earth stages show while the Earth page is the most recent game page.
         gameUI.GO_Earth = new GameObject[] { stages[0].transform.parent.gameObject };
+        // The home world joins GO_Alien once its scene is loaded (AlienHomeWorldScene).
         gameUI.GO_Alien = new GameObject[0];
 
         CreateTabs(Rect("Tabs", t));
@@ -260,12 +261,12 @@ public static partial class MainScene
         alien.HPBarPrefab = bar;
 
         alien.RT_UnitButtons = Rect("UnitButtons", t, 0.5f, 0, 1080, 160);
-        string[] units = { "UnitBots", "UnitSoldiers" };
+        string[] units = { "UnitBots", "UnitSoldiers" }, captions = { "Bots", "Soldiers" };
         alien.UnitButtons = new Button[units.Length];
         for (int i = 0; i < units.Length; i++)
         {
             int id = i;
-            alien.UnitButtons[i] = Btn(units[i], alien.RT_UnitButtons, () => ui.Alien.SelectUnitType(id));
+            alien.UnitButtons[i] = Btn(units[i], alien.RT_UnitButtons, () => ui.Alien.SelectUnitType(id), captions[i]);
         }
 
         alien.gameObject.SetActive(false);

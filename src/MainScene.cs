@@ -21,7 +21,7 @@ public static partial class MainScene
     static Scene scene;
     static Game game;
     static CameraManager cameras;
-    static UIGame gameUI;
+    internal static UIGame gameUI;
     static Canvas canvas;
 
     public static void Create()

@@ -79,7 +79,9 @@ public class UIPage : MonoBehaviour
 		UIPage back = Manager.GetBackPage(this);
 		if (Manager.Active == this && back != null)
 		{
-			Manager.Navigate(back, false);
+			// Back to Earth goes through UIGame, so the world objects follow the game page.
+			if (back is UIGEarth) ((UIGEarth)back).GameUI.NavigateToEarth();
+			else Manager.Navigate(back, false);
 		}
 	}
 

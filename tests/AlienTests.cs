@@ -42,18 +42,28 @@ public class AlienTests
 
         play.Do("click Speech", "wait 1");
         Touch(play, "BotBox");
-        play.Do("wait 2", "click Earth", "wait 1");
+        play.Do("wait 2");
+        var stage = Play.Find<AlienStage>();
+        play.Do("click Earth", "wait 1");
         screen = play.Screen();
         Assert.Contains("Navigation/Alien/Text: Home world", screen);
         Assert.DoesNotContain("AlienGate @", screen);
+        Assert.DoesNotContain("AReticle", screen);
         Assert.DoesNotContain("Officer/SpeechBubble", screen);
         Assert.IsNotType<AlienStage>(game.Stage);
+        play.Do("wait 5");
+        Assert.DoesNotContain(stage.Entities, e => e is AGrunt); // the home world rests while away
 
         // Back again: the part whose Wait already holds (a bot exists) is skipped silently.
         screen = play.Do("click Alien", "wait 2", "screen");
         Assert.DoesNotContain("Open the bot box", screen);
         Assert.Contains("Officer/SpeechBubble/SpeechText: Tap a platform and have the bot build a turret.", screen);
         Assert.Equal(2, game.Stats.AlienStats.VisitCount);
+
+        // The back key returns to Earth as the Earth button does.
+        screen = play.Do("key Escape", "wait 3", "screen");
+        Assert.Contains("Pod @", screen);
+        Assert.DoesNotContain("AlienGate @", screen);
         Assert.DoesNotContain("[Exception]", play.Log);
     }
 
