@@ -65,6 +65,8 @@ public class BoxSpawner : MonoBehaviour
     {
         Tower box = Stage.Spawn(TowerBoxPrefab, slot);
         box.transform.localRotation = Quaternion.AngleAxis(angle, Vector3.up);
+        // As an opened pod does, so the save and idle income see the pod.
+        Stage.NotifySlotChanged(slot);
 
         if (DropInPrefab != null && Stage.isActiveAndEnabled)
         {

@@ -144,12 +144,13 @@ public static partial class MainScene
         var stage = CreateStageBase<Stage>(id, root);
 
         // Eight slots in two columns either side of the path, four rows deep. The tutorial uses
-        // slots 4 and 7.
+        // slots 4 and 7. Rows are 3 units apart, so under the tilted camera TowerDrag's pick radius
+        // (1.5 units from the ray) over one slot does not reach the next row's.
         var slots = new TowerSlot[8];
         for (int i = 0; i < slots.Length; i++)
         {
             var slot = Obj<TowerSlot>("Slot" + i, stage.World);
-            slot.transform.localPosition = new Vector3(i % 2 == 0 ? -1.5f : 1.5f, 0, 3 - (i / 2) * 2);
+            slot.transform.localPosition = new Vector3(i % 2 == 0 ? -1.5f : 1.5f, 0, 5 - (i / 2) * 3);
             slot.Stage = stage;
             slots[i] = slot;
         }
@@ -166,7 +167,7 @@ public static partial class MainScene
         stage.Path = path;
 
         var area = Obj<StageArea>("TowerArea", stage.World);
-        area.Area = new UnityEngine.Rect(-2, -4, 4, 8);
+        area.Area = new UnityEngine.Rect(-2, -5, 4, 11);
         stage.TowerArea = area;
 
         var types = new TowerType[6];

@@ -96,6 +96,10 @@ public class EarthPlayTests
         Assert.Equal(6, Count(s, "Base"));
         Assert.Contains("Resources/Coins: 1", s);
         Assert.DoesNotContain("[Exception]", play.Log);
+
+        // Pods fill the two free slots; the next autosave keeps them for the next start.
+        play.Do("wait 60");
+        Assert.Equal(2, Count(play.Restart().Do("wait 1", "screen"), "Pod"));
     }
 
     [Fact]

@@ -54,7 +54,7 @@ public class SaveTests
         Assert.True(game.Tutorial.HasPassed(20));
         play.Do("wait 2");
         Assert.Contains("Resources/Coins: 40", play.Screen());
-        Assert.Contains("Barrel @ 806,583", play.Screen());
+        Assert.Contains("Barrel @ 820,432", play.Screen());
         Assert.Single(game.StageMetas[1].Towers, t => t && t.Type.FileId == fileId);
         Assert.Single(game.StageMetas[2].Towers, t => t);
         Assert.Equal(3, game.Stats.RestartCount);

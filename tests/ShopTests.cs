@@ -16,7 +16,7 @@ public class ShopTests
     static readonly string[] ToUpgrades =
     {
         "wait 12", "touch 297 845", "wait 4", "click Speech", "wait 1", "click Store", "wait 1", "click BuyBio",
-        "wait 1", "click CloseStore", "wait 2", "touch 806 583 297 845 0.5", "wait 3", "click Speech", "wait 3",
+        "wait 1", "click CloseStore", "wait 2", "touch 820 432 297 845 0.5", "wait 3", "click Speech", "wait 3",
         "click Speech", "wait 1",
     };
 
@@ -27,7 +27,7 @@ public class ShopTests
     {
         var play = new Play();
         play.Do(ToUpgrades);
-        play.Do("click Upgrades", "wait 1", "click BuyTowerDropIn", "wait 5", "click Speech", "touch 806 583", "wait 2");
+        play.Do("click Upgrades", "wait 1", "click BuyTowerDropIn", "wait 5", "click Speech", "touch 820 432", "wait 2");
         return play;
     }
 
@@ -53,7 +53,7 @@ public class ShopTests
 
         play.Do("click BuyTowerDropIn", "wait 5");
         Assert.Contains("Pod @", play.Screen());
-        play.Do("click Speech", "touch 806 583", "wait 2", "click Upgrades", "wait 1");
+        play.Do("click Speech", "touch 820 432", "wait 2", "click Upgrades", "wait 1");
 
         // Too little biomass for the crate's recommendation: a warning instead of a purchase.
         play.Do("click BuyBiomassCrate", "wait 1");

@@ -5,7 +5,7 @@ using Xunit;
 public class TutorialTests
 {
     // Where stage 0's slot 4 (the forced first pod) and slot 7 (the first bought turret) show.
-    const string Slot4 = "297 845", Slot7 = "806 583";
+    const string Slot4 = "297 845", Slot7 = "820 432";
 
     /// <summary>
     /// A fresh start up to the store step: welcome skipped by a tap, the forced pod opened, the
