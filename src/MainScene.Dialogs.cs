@@ -17,6 +17,7 @@ public static partial class MainScene
         public DLG_CloudConflict CloudConflict;
         public DLG_FailedRecreate FailRecreate;
         public DLG_ConfirmTxt ConfirmRecreate;
+        public DLG_Confirm Review;
         public DLG_IAPFlashy Flashy;
         public UIStarterPackOffer StarterPack;
         public DLG_Alien_Build AlienBuild;
@@ -94,6 +95,17 @@ public static partial class MainScene
         dialogs.ConfirmRecreate = CreateConfirm("ConfirmRecreate", root, "RecreateYes", "RecreateNo",
             "Re-create singularity", "Start a new round with a permanent production bonus?", "Re-create");
 
+        // The review task asks before it opens the store; remote settings may reword the question.
+        var review = Box<DLG_Confirm>("ReviewRequest", root, null, null);
+        review.RemoteStrings = new UIStoreAction.RemoteString[]
+        {
+            new UIStoreAction.RemoteString() { Key = "ReviewTitle", TextItem = Label("Title", review.BoxTransform, "Battle report") },
+            new UIStoreAction.RemoteString() { Key = "ReviewText", TextItem = Label("Text", review.BoxTransform, "Enjoying the fight? Rate us in the store!") },
+        };
+        Btn("ReviewYes", review.BoxTransform, review.Confirm, "Rate");
+        Btn("ReviewNo", review.BoxTransform, review.Hide, "Not now");
+        tasks.Review.DLG_CallToAction = dialogs.Review = review;
+
         var flashy = Box<DLG_IAPFlashy>("PurchaseReward", root, "Thank you!", null);
         flashy.TXT_Description = Label("Description", flashy.BoxTransform);
         flashy.AnimationContainer = Rect("Animation", flashy.BoxTransform);
@@ -133,7 +145,7 @@ public static partial class MainScene
         ui.Gui.Dialogs = new DialogBox[]
         {
             dialogs.Message, dialogs.Confirm, dialogs.Collection, dialogs.NoCollection, dialogs.Reward100,
-            dialogs.GameFinished, dialogs.CloudConflict, dialogs.FailRecreate, dialogs.ConfirmRecreate,
+            dialogs.GameFinished, dialogs.CloudConflict, dialogs.FailRecreate, dialogs.ConfirmRecreate, dialogs.Review,
             dialogs.Flashy, dialogs.StarterPack, dialogs.AlienBuild, dialogs.AlienUpgrade,
         };
 
@@ -220,8 +232,9 @@ public static partial class MainScene
         ui.Rank.Dialog = dialog;
 
         var tut = UI<Tutorial>("Tutorial", canvas.transform);
-        var hand = Rect("Hand", prefabs);
-        Img("HandImage", hand);
+        // The hand's image fades; its child takes the press and drag poses.
+        var hand = Img("Hand", prefabs).transform;
+        Rect("HandPose", hand);
         tut.HandPrefab = hand;
         tut.Dialog = dialog;
         tut.ShopUI = ui.Towers;

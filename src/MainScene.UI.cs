@@ -51,7 +51,7 @@ public static partial class MainScene
 
         var gui = canvasRT.gameObject.AddComponent<GUIManagerTE>();
         gui.Scaler = scaler;
-        gui.Mixer = Resources.Load<AudioMixer>("Mixer");
+        gui.Mixer = scene.Settings.Mixer = Resources.Load<AudioMixer>("Mixer");
         ui.Gui = gui;
 
         // The part of the screen the game view shows through; the main camera renders into it.

@@ -1,8 +1,9 @@
 using UnityEngine;
+using UnityEngine.Audio;
 
 /// <summary>
-/// The player's options, kept in PlayerPrefs. Banner ads are handed on to the advert manager, and
-/// notifications to Notifications.
+/// The player's options, kept in PlayerPrefs. Volumes are handed on to the mixer, banner ads to the
+/// advert manager, and notifications to Notifications.
 /// </summary>
 public class Settings : MonoBehaviour
 {
@@ -14,6 +15,17 @@ public class Settings : MonoBehaviour
 	private const string PP_DvlMode = "SET_DvlMode";
 	private const string PP_EnableSaves = "SET_EnableSaves";
 
+	/// <summary>
+	/// The game's mixer, whose exposed "MusicVolume" and "SoundVolume" follow the stored volumes.
+	/// </summary>
+	public AudioMixer Mixer;
+
+	public void Start()
+	{
+		SetMixerVolume("MusicVolume", GetMusicVolume());
+		SetMixerVolume("SoundVolume", GetSoundVolume());
+	}
+
 	public float GetMusicVolume()
 	{
 		return PlayerPrefs.GetFloat(PP_MusicVolume, 1f);
@@ -23,6 +35,7 @@ public class Settings : MonoBehaviour
 	{
 		PlayerPrefs.SetFloat(PP_MusicVolume, value);
 		PlayerPrefs.Save();
+		SetMixerVolume("MusicVolume", value);
 	}
 
 	public float GetSoundVolume()
@@ -34,6 +47,7 @@ public class Settings : MonoBehaviour
 	{
 		PlayerPrefs.SetFloat(PP_SoundVolume, value);
 		PlayerPrefs.Save();
+		SetMixerVolume("SoundVolume", value);
 	}
 
 	public bool GetScreenShake()
@@ -90,6 +104,15 @@ public class Settings : MonoBehaviour
 	public bool GetEnableSaves()
 	{
 		return GetBool(PP_EnableSaves, true);
+	}
+
+	/// <summary>
+	/// The mixer takes decibels: a volume of 1 is 0 dB, 0.1 is -20 dB, and 0 is silent (-80 dB).
+	/// </summary>
+	private void SetMixerVolume(string name, float value)
+	{
+		if (Mixer != null)
+			Mixer.SetFloat(name, Mathf.Log(Mathf.Max(value, 0.0001f), 10) * 20);
 	}
 
 	private static bool GetBool(string key, bool defaultValue)

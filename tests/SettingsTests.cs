@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 public class SettingsTests
@@ -12,9 +13,14 @@ public class SettingsTests
                 "click ScreenShake", "click Notifications", "click BannerAds", "type MusicVolume 0.3", "type SoundVolume 0.6");
         Assert.Contains("setting {type=sshake, value=False}", play.Log);
         Assert.Contains("setting {type=bannerads, value=True}", play.Log);
+        float db;
+        Assert.True(Play.Find<GUIManagerTE>().Mixer.GetFloat("MusicVolume", out db));
+        Assert.Equal(20 * Math.Log10(0.3), db, 3);
 
         var again = play.Restart();
         again.Do("wait 2");
+        Assert.True(Play.Find<GUIManagerTE>().Mixer.GetFloat("SoundVolume", out db));
+        Assert.Equal(20 * Math.Log10(0.6), db, 3);
         Assert.Contains("BioMassBonus: +20%", again.Screen());
         again.Do(Open, "wait 1", Settings, "wait 1");
         var ui = Play.Find<UISettings>();

@@ -136,7 +136,7 @@ public class ShopTests
     public void TasksOpenTheirUrlsAndTheCoinsAreClaimedOnTheNextPress()
     {
         var play = Tutored();
-        play.Do("click Stats", "wait 1", "click MissionReview", "wait 1");
+        play.Do("click Stats", "wait 1", "click MissionReview", "click ReviewYes", "wait 1");
         Assert.Contains("[URL] market://details?id=com.example.idletd", play.Log);
         Assert.Contains("MissionReview/Text: CLAIM", play.Screen());
         play.Do("click MissionReview", "wait 2");

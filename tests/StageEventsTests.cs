@@ -176,12 +176,9 @@ public class StageEventsTests
     public void RankBadgeRisesWithTheUnlockedStage()
     {
         var play = new Play();
-        play.Do("wait 2");
-        var rank = Play.Find<UIRank>();
+        Assert.Contains("Rank/RankImage: [Rank0]", play.Do("wait 2", "screen"));
         Merge(play, Play.Find<Game>(), 0, 5);
-        play.Do("wait 10");
-        Assert.Equal(1, rank.Rank);
-        Assert.Same(rank.RankSprites[1], rank.IMG_RankImage.sprite);
+        Assert.Contains("Rank/RankImage: [Rank1]", play.Do("wait 10", "screen"));
     }
 
     [Fact]

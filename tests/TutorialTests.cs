@@ -113,8 +113,8 @@ public class TutorialTests
         Assert.DoesNotContain("Navigation/Store", screen);
     }
 
-    [Fact]
-    public void LaterStepsRunInOrderAsTheLevelsRise()
+    /// <summary>A fresh start taken up to the banner-ads prompt, at level 9.</summary>
+    static Play ToBannerPrompt()
     {
         var play = new Play();
         ToStore(play);
@@ -132,10 +132,16 @@ public class TutorialTests
         play.Do("click SpeechText", "wait 1", "click PrevStage", "wait 1", "click NextStage", "wait 1");
         Assert.Contains("StarterPack/Box/Content/StarterTitle/Text: Starter pack", TapUntil(play, "StarterPackBuy"));
         play.Do("click StarterPackClose", "wait 1");
-
-        // Level 9: the banner-ads prompt opens the settings and holds until the banner is turned on.
         MergeUpTo(9);
         TapUntil(play, "Enable banner ads in settings for a 20% boost!");
+        return play;
+    }
+
+    [Fact]
+    public void LaterStepsRunInOrderAsTheLevelsRise()
+    {
+        // Level 9: the banner-ads prompt opens the settings and holds until the banner is turned on.
+        var play = ToBannerPrompt();
         play.Do("click Confirm", "wait 1", "click BannerAds", "wait 1", "click CloseSettings", "click CloseMenu", "wait 1");
         Assert.Contains("Settings ended", play.Log);
 
@@ -143,6 +149,8 @@ public class TutorialTests
         MergeUpTo(18);
         TapUntil(play, "Congratulations! You've been promoted to Colonel!");
         TapUntil(play, "Command wants a battle report.");
+        TapUntil(play, "ReviewRequest/Box/Title: Battle report");
+        play.Do("click ReviewYes");
         TapUntil(play, "What a glowing endorsement!");
         Assert.Contains("[URL] market://details", play.Log);
         TapUntil(play, "A controlled black hole, thanks to our newly promoted General!");
@@ -153,6 +161,20 @@ public class TutorialTests
         play.Do("click SpeechText", "wait 1", "click Recreate", "wait 1", "click RecreateYes", "wait 1");
         TapUntil(play, "What the hell just happened?");
         TapUntil(play, "All biomass production is now 10% faster!");
+        Assert.DoesNotContain("[Exception]", play.Log);
+    }
+
+    [Fact]
+    public void TheBannerPromptCancelledAndTheReviewDeclined_TheTutorialGoesOn()
+    {
+        var play = ToBannerPrompt();
+        play.Do("click Cancel", "wait 1");
+        MergeUpTo(18);
+        TapUntil(play, "Command wants a battle report.");
+        TapUntil(play, "ReviewRequest/Box/Title: Battle report");
+        play.Do("click ReviewNo");
+        TapUntil(play, "The report can wait!");
+        Assert.DoesNotContain("[URL]", play.Log);
         Assert.DoesNotContain("[Exception]", play.Log);
     }
 }

@@ -52,6 +52,7 @@ namespace UnityEngine
             string seed = Environment.GetEnvironmentVariable("RANDOM_SEED");
             Random.InitState(string.IsNullOrEmpty(seed) ? Environment.TickCount : int.Parse(seed));
             Application.Refresh();
+            Resources.Reset();
             PlayerPrefs.Load();
             SceneManagement.SceneManager.Reset();
             Input.Reset();

@@ -98,8 +98,10 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
+        // Unity's rule: the object itself is always searched, active or not; inactive children only with includeInactive.
         public T GetComponentInChildren<T>(bool includeInactive)
         {
+            if (GetComponent(typeof(T)) is T self) return self;
             var r = new List<T>();
             Collect(this, includeInactive, r, true);
             return r.Count > 0 ? r[0] : default;

@@ -222,8 +222,9 @@ namespace UnityEngine
             finally { Sending = false; }
         }
 
-        // The active, visible UI texts as `path: text`, in hierarchy order; then each active world object with a
-        // renderer, outside any canvas and on screen through Camera.main, as `name @ x,y` (one line a name).
+        // The active, visible UI texts and world text meshes on screen as `path: text`, and the UI images that show a
+        // sprite as `path: [sprite]`, in hierarchy order; then each active world object with a renderer, outside any
+        // canvas and on screen through Camera.main, as `name @ x,y` (one line a name).
         static void ShowScreen(TextWriter o)
         {
             var world = new Dictionary<string, StringBuilder>();
@@ -252,18 +253,28 @@ namespace UnityEngine
             var text = go.GetComponent<Text>();
             if (text != null && text.enabled && text.text.Length > 0)
                 o.WriteLine(path + ": " + text.text.Replace("\n", "\\n"));
+            var image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null)
+                o.WriteLine(path + ": [" + image.sprite.name + "]");
             var rend = underCanvas || cam == null ? null : go.GetComponent<Renderer>();
-            if (rend != null && rend.enabled)
+            if (rend != null && !rend.enabled) rend = null;
+            var mesh = underCanvas || cam == null ? null : go.GetComponent<TextMesh>();
+            if (rend != null || mesh != null)
             {
                 var p = cam.WorldToScreenPoint(go.transform.position);
                 if (p.z > 0f && p.x >= 0f && p.y >= 0f && p.x <= Screen.width && p.y <= Screen.height)
                 {
-                    if (!world.ContainsKey(go.name))
+                    if (mesh != null && mesh.text.Length > 0)
+                        o.WriteLine(path + ": " + mesh.text.Replace("\n", "\\n"));
+                    if (rend != null)
                     {
-                        world[go.name] = new StringBuilder();
-                        order.Add(go.name);
+                        if (!world.ContainsKey(go.name))
+                        {
+                            world[go.name] = new StringBuilder();
+                            order.Add(go.name);
+                        }
+                        world[go.name].Append(' ').Append(Mathf.RoundToInt(p.x)).Append(',').Append(Mathf.RoundToInt(p.y));
                     }
-                    world[go.name].Append(' ').Append(Mathf.RoundToInt(p.x)).Append(',').Append(Mathf.RoundToInt(p.y));
                 }
             }
             var tr = go.transform;

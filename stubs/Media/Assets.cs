@@ -20,6 +20,9 @@ namespace UnityEngine
             }
             return (T)o;
         }
+
+        // Each launch loads its assets anew.
+        internal static void Reset() => loaded.Clear();
     }
 
     public class TextAsset : Object

@@ -22,6 +22,7 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private readonly Dictionary<string, AudioMixerSnapshot> snapshots = new Dictionary<string, AudioMixerSnapshot>();
+        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 
         internal AudioMixer() { }
 
@@ -33,6 +34,15 @@ namespace UnityEngine.Audio
                 snapshots[name] = s = new AudioMixerSnapshot { name = name };
             return s;
         }
+
+        // Exposed parameters: every name is taken and kept.
+        public bool SetFloat(string name, float value)
+        {
+            parameters[name] = value;
+            return true;
+        }
+
+        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
     }
 
     public class AudioMixerSnapshot : Object
