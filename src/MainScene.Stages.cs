@@ -60,11 +60,13 @@ public static partial class MainScene
 
         var clear = Obj<Camera>("ClearCamera", go.transform);
         clear.clearFlags = CameraClearFlags.SolidColor;
+        clear.cullingMask = 0;
         cameras.ClearCamera = clear;
 
         var main = Obj<Camera>("MainCamera", go.transform);
         main.gameObject.tag = "MainCamera";
         main.fieldOfView = 40;
+        main.cullingMask = ~(1 << LayerOverlay);
         main.transform.localPosition = StageCameraPosition;
         main.transform.localRotation = StageCameraRotation;
         cameras.MainCamera = main;
@@ -73,6 +75,7 @@ public static partial class MainScene
         // Reveals are drawn by this camera, in their own layer, in front of the game.
         var overlay = Obj<Camera>("OverlayCamera", go.transform);
         overlay.gameObject.layer = LayerOverlay;
+        overlay.cullingMask = 1 << LayerOverlay;
         overlay.fieldOfView = 40;
         overlay.clearFlags = CameraClearFlags.Depth;
         overlay.transform.localPosition = new Vector3(0, 0, -10);
@@ -402,9 +405,7 @@ public static partial class MainScene
     static Reveal_TowerUnlocked CreateUnlockReveal(Transform overlay)
     {
         var reveal = Obj<Reveal_TowerUnlocked>("UnlockReveal", overlay);
-        reveal.gameObject.layer = LayerOverlay;
         reveal.TargetTransform = Obj("Target", reveal.transform).transform;
-        reveal.TargetTransform.gameObject.layer = LayerOverlay;
         reveal.BackgroundQuad = Shape("Background", reveal.transform);
         reveal.ForegroundQuad = Shape("Foreground", reveal.transform);
         reveal.GlowQuad = Shape("Glow", reveal.transform);
@@ -416,6 +417,7 @@ public static partial class MainScene
         reveal.BGColor2 = new Gradient();
         reveal.BGColor3 = new Gradient();
         reveal.ScaleCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        reveal.SetLayer(LayerOverlay, true);
         reveal.gameObject.SetActive(false);
         return reveal;
     }
@@ -423,9 +425,7 @@ public static partial class MainScene
     static Reveal_GiftUnlocked CreateGiftReveal(Transform overlay)
     {
         var reveal = Obj<Reveal_GiftUnlocked>("GiftReveal", overlay);
-        reveal.gameObject.layer = LayerOverlay;
         reveal.Pivot = Obj("Pivot", reveal.transform).transform;
-        reveal.Pivot.gameObject.layer = LayerOverlay;
         reveal.BackgroundQuad = Shape("Background", reveal.transform);
         reveal.ForegroundQuad = Shape("Foreground", reveal.transform);
         reveal.GlowQuad = Shape("Glow", reveal.transform);
@@ -436,6 +436,7 @@ public static partial class MainScene
         reveal.BGColor1 = new Gradient();
         reveal.BGColor2 = new Gradient();
         reveal.BGColor3 = new Gradient();
+        reveal.SetLayer(LayerOverlay, true);
         reveal.gameObject.SetActive(false);
         return reveal;
     }

@@ -38,6 +38,7 @@ public static partial class MainScene
     {
         var uiCamera = Obj<Camera>("UICamera", cameras.transform);
         uiCamera.gameObject.layer = LayerUI;
+        uiCamera.cullingMask = 1 << LayerUI;
         uiCamera.clearFlags = CameraClearFlags.Depth;
         cameras.UICamera = uiCamera;
 

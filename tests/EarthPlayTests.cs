@@ -115,7 +115,11 @@ public class EarthPlayTests
         play.Do(Drag(slots[7], slots[4]), "wait 1");
         Assert.Equal("Turret 2", Play.Find<Reveal_TowerUnlocked>().NameText.text);
         Assert.Contains("[Analytics] Level Up {level=1,", play.Log);
-        play.Do("wait 5", "click Speech");
+        // Its opaque phase: only what the overlay camera draws is on screen.
+        var reveal = play.Do("wait 1", "screen");
+        Assert.Contains("Details/Name: Turret 2", reveal);
+        Assert.DoesNotContain("Globe", reveal);
+        play.Do("wait 4", "click Speech");
         var t2 = slots[4].Tower;
         Assert.Equal("Turret 2", t2.Type.Name);
         var a = stage.Towers.First(t => t != t2);

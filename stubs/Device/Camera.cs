@@ -15,6 +15,7 @@ namespace UnityEngine
         Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
+        int m_CullingMask = -1;
 
         public Camera() { all.Add(this); }
 
@@ -31,6 +32,18 @@ namespace UnityEngine
             }
         }
 
+        // The active and enabled cameras, in the order they were made.
+        public static Camera[] allCameras
+        {
+            get
+            {
+                all.RemoveAll(c => c == null);
+                return all.FindAll(c => c.isActiveAndEnabled).ToArray();
+            }
+        }
+
+        // The layers it draws, a bit each; every layer by default.
+        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }

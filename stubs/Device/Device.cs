@@ -224,20 +224,20 @@ namespace UnityEngine
 
         // The active, visible UI texts and world text meshes on screen as `path: text`, and the UI images that show a
         // sprite as `path: [sprite]`, in hierarchy order; then each active world object with a renderer, outside any
-        // canvas and on screen through Camera.main, as `name @ x,y` (one line a name).
+        // canvas and on screen through the first enabled camera that draws its layer, as `name @ x,y` (one line a name).
         static void ShowScreen(TextWriter o)
         {
             var world = new Dictionary<string, StringBuilder>();
             var order = new List<string>();
-            var cam = Camera.main;
+            var cams = Camera.allCameras;
             foreach (var go in Engine.GameObjects)
                 if (go.transform.parent == null && go.activeSelf)
-                    Walk(go, "", false, cam, o, world, order);
+                    Walk(go, "", false, cams, o, world, order);
             foreach (var n in order)
                 o.WriteLine(n + " @" + world[n]);
         }
 
-        static void Walk(GameObject go, string path, bool underCanvas, Camera cam, TextWriter o, Dictionary<string, StringBuilder> world, List<string> order)
+        static void Walk(GameObject go, string path, bool underCanvas, Camera[] cams, TextWriter o, Dictionary<string, StringBuilder> world, List<string> order)
         {
             var group = go.GetComponent<CanvasGroup>();
             if (group != null && group.enabled && group.alpha <= 0f) return;
@@ -256,9 +256,10 @@ namespace UnityEngine
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null)
                 o.WriteLine(path + ": [" + image.sprite.name + "]");
-            var rend = underCanvas || cam == null ? null : go.GetComponent<Renderer>();
+            var cam = underCanvas ? null : Array.Find(cams, c => (c.cullingMask & (1 << go.layer)) != 0);
+            var rend = cam == null ? null : go.GetComponent<Renderer>();
             if (rend != null && !rend.enabled) rend = null;
-            var mesh = underCanvas || cam == null ? null : go.GetComponent<TextMesh>();
+            var mesh = cam == null ? null : go.GetComponent<TextMesh>();
             if (rend != null || mesh != null)
             {
                 var p = cam.WorldToScreenPoint(go.transform.position);
@@ -281,7 +282,7 @@ namespace UnityEngine
             for (int i = 0; i < tr.childCount; i++)
             {
                 var c = tr.GetChild(i).gameObject;
-                if (c.activeSelf) Walk(c, path, underCanvas, cam, o, world, order);
+                if (c.activeSelf) Walk(c, path, underCanvas, cams, o, world, order);
             }
         }
     }
