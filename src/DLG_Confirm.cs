@@ -16,6 +16,11 @@ public class DLG_Confirm : DialogBox
 		RemoteSettings_Updated();
 	}
 
+	public void OnDestroy()
+	{
+		RemoteSettings.Updated -= RemoteSettings_Updated;
+	}
+
 	private void RemoteSettings_Updated()
 	{
 		for (int i = 0; i < RemoteStrings.Length; i++) RemoteStrings[i].Update();
@@ -23,7 +28,7 @@ public class DLG_Confirm : DialogBox
 
 	public void Show(Action<bool> onResult)
 	{
-		base.Show();
+		Show();
 		OnResult=onResult;
 	}
 

@@ -56,6 +56,8 @@ public class DialogBox : MonoBehaviour
 		// Destroyed boxes are pruned first. The insert by sibling index keeps list order equal to
 		// draw order, which IsForeground relies on.
 		PruneDLGBoxes();
+		// A box shown again is taken out first, so it is listed once.
+		dialogBoxes.Remove(this);
 		int i = 0;
 		for (; i < dialogBoxes.Count; i++)
 		{

@@ -36,7 +36,7 @@ using System.Collections.Generic;
 			{
 				var resultCache = onResult;
 				onResult = null;
-				AdvertManager.NotifyAdComplete(resultCache, true);
+				AdvertManager.NotifyAdComplete(resultCache, result);
 			}
 		}
 	}

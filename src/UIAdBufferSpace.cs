@@ -67,8 +67,8 @@ public class UIAdBufferSpace : MonoBehaviour
 				RectTransform panelTrans = (RectTransform)panelCanvas.transform;
 
 				// The banner height is multiplied by the display density to turn it into screen
-				// pixels, then added onto the base offset.
-				float heightPixels = bannerY + height * DisplayMetricsAndroid.Density;
+				// pixels, then the base offset's room (bannerY is negative) is added to it.
+				float heightPixels = height * DisplayMetricsAndroid.Density - bannerY;
 				Vector2 newPivotPos;
 				RectTransformUtility.ScreenPointToLocalPointInRectangle(panelTrans, new Vector2(0.0f,heightPixels), panelCanvas.worldCamera, out newPivotPos);
 

@@ -130,7 +130,9 @@ public class UIShop : UITab {
 
     public virtual void RefreshList() {
         //Remove disabled items.
-        for(int i = taskPurchasables.Count - 1; i >= 0; i--) {
+        // Dropping a pair updates the badge, which can refresh the list again and drop other pairs
+        // too, so i is kept below the count.
+        for(int i = taskPurchasables.Count - 1; i >= 0; i = Math.Min(i, taskPurchasables.Count) - 1) {
             var pair = taskPurchasables[i];
             var disabled = pair.Expired;
             if(!disabled && pair.Item != null) {
@@ -461,8 +463,8 @@ public class UIShop : UITab {
     }
 
     /// <summary>
-    /// Order-sensitive hash of noteworthy slot indices. Slots 1 and 3 give (0*13+1)*13+3 = 16. No
-    /// noteworthy slot gives 0.
+    /// Order-sensitive hash of noteworthy slot indices, each counted from 1. Slots 1 and 3 give
+    /// (0*13+2)*13+4 = 30. No noteworthy slot gives 0.
     /// </summary>
     protected virtual int GetNotificationHash() {
         RefreshList();
@@ -472,7 +474,7 @@ public class UIShop : UITab {
             var visual = visuals[i];
 
             if(IsItemNoteworthy(visual)) {
-                hash = hash * 13 + i;
+                hash = hash * 13 + i + 1;
             }
         }
 

@@ -71,9 +71,9 @@ public class UIStats : UITab
         StatItems[1].TXT_Value.text = stats.TotalMerges.ToString();
 
         TimeSpan pb = stats.FastestRoundRestart;
-        // TotalDays is rounded, so 1.6 days shows "2d". Hours is the hour part only, as in "1d 2h
+        // Whole days only, so 1.6 days shows "1d 14h". Hours is the hour part only, as in "1d 2h
         // 05m".
-        StatItems[2].TXT_Value.text = pb == TimeSpan.Zero ? "--- " : (pb.TotalDays > 1.0f ? ((pb.TotalDays).ToString("0") + "d ") : string.Empty)
+        StatItems[2].TXT_Value.text = pb == TimeSpan.Zero ? "--- " : (pb.TotalDays > 1.0f ? (pb.Days + "d ") : string.Empty)
             + (pb.Hours > 0 ? (pb.Hours + "h ") : string.Empty) + pb.Minutes.ToString("00") + "m";
     }
 

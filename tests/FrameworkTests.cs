@@ -33,6 +33,23 @@ public class FrameworkTests
     }
 
     [Fact]
+    public void AConfirmShownAgainAnswersTheEarlierCallerAndOnceClosedLetsTheGameBeTouched()
+    {
+        var play = new Play();
+        play.Do("wait 1");
+        var box = Play.Find<Game>().Tutorial.DLG_ConfirmGeneric;
+        bool? first = null, second = null;
+        box.Show(r => first = r);
+        box.Show(r => second = r);
+        Assert.False(first);
+        play.Do("click Confirm", "wait 1");
+        Assert.True(second);
+
+        // Closed, the box holds back no touch: the tutorial's first pod opens on a tap.
+        Assert.Contains("Barrel @ 297,845", play.Do("click SpeechText", "wait 3", "touch 297 845", "wait 3", "screen"));
+    }
+
+    [Fact]
     public void TwoFingersOnATowerAreDeferredByTheDragToTheCamerasPinch()
     {
         var play = new Play();

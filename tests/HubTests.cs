@@ -13,9 +13,11 @@ public class HubTests
         var hub = Play.Find<Game>().CommandHub;
         Assert.True(hub.ICO_Notification.gameObject.activeInHierarchy);
 
+        Play.Find<Game>().Stats.FastestRoundRestart = System.TimeSpan.FromDays(1.6);
         var screen = play.Do("click Stats", "wait 1", "screen");
         Assert.Contains("CommandHub/Stat1/Label: Merges", screen);
         Assert.Contains("CommandHub/Stat1/Value: 0", screen);
+        Assert.Contains("CommandHub/Stat2/Value: 1d 14h 24m", screen);
         Assert.Contains("MissionReview/Text: CLAIM", screen);
         Assert.Contains("MissionFacebook/Text: LIKE", screen);
         Assert.Contains("click: Missions is not interactable", play.Do("click Missions"));

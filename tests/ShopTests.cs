@@ -126,6 +126,13 @@ public class ShopTests
         Assert.Contains("Resources/BioMassBonus: +20%", play.Screen());
         Assert.True(Game.GameUI.TXT_Coins.transform.position.y < top);
 
+        // Developer mode keeps its room below the banner.
+        float below = Game.GameUI.TXT_Coins.transform.position.y;
+        Play.Find<Settings>().SetDvlMode(true);
+        play.Do("wait 2");
+        Assert.True(Game.GameUI.TXT_Coins.transform.position.y < below);
+        Play.Find<Settings>().SetDvlMode(false);
+
         play.Do("click Menu", "wait 1", "click Settings", "wait 1", "click BannerAds", "wait 2");
         Assert.Contains("banner ADMOB_BANNER_AD_UNIT_ID_PLACEHOLDER: destroyed", play.Log);
         Assert.DoesNotContain("BioMassBonus", play.Screen());
@@ -240,6 +247,20 @@ public class ShopTests
         double before = Game.BioMass;
         Scene.Instance.Purchases.NotifyPurchase(crate, "coin");
         Assert.Equal(before + 40000, Game.BioMass);
+    }
+
+    [Fact]
+    public void TaskOffersWhoseTasksAreSpentAreAllDroppedWhileTheShopIsClosed()
+    {
+        new Play().Do("wait 1");
+        var shop = Game.Upgrades;
+        var tasks = new[] { Game.FacebookTask, Game.TwitterTask };
+        foreach (var t in tasks)
+            shop.NotifyTaskEnabled(t, true);
+        // Done and claimed: neither can be offered any more.
+        foreach (var t in tasks)
+            t.CompleteCount = t.ClaimedCount = 1;
+        Assert.Null(Record.Exception(shop.RefreshList));
     }
 
     [Fact]
