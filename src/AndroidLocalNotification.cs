@@ -44,7 +44,7 @@ internal class AndroidLocalNotification {
         bool sound = true, bool vibrate = false, bool lights = true, string bigIcon = "", NotificationExecuteMode executeMode = NotificationExecuteMode.Inexact) {
 
         if (!EnableNotifications) { return; }
-        var jc = new AndroidJavaClass(fullClassName);
+        using var jc = new AndroidJavaClass(fullClassName);
         if (jc != null) {
             // Booleans go as 1/0, and the colour is packed as 0xRRGGBB: (1, 2, 3) gives 65536 +
             // 512 + 3 = 66051.
@@ -61,7 +61,7 @@ internal class AndroidLocalNotification {
     public static void SendRepeatingNotification(int id, long delay, long timeout, string title, string message, Color32 bgColor,
         bool sound = true, bool vibrate = false, bool lights = true, string bigIcon = "") {
         if (!EnableNotifications) { return; }
-        var jc = new AndroidJavaClass(fullClassName);
+        using var jc = new AndroidJavaClass(fullClassName);
 
         if (jc != null) {
             // Timeout is also converted from seconds to milliseconds.
@@ -75,7 +75,7 @@ internal class AndroidLocalNotification {
 
     public static void CancelNotification(int id) {
         if (!EnableNotifications) { return; }
-        var jc = new AndroidJavaClass(fullClassName);
+        using var jc = new AndroidJavaClass(fullClassName);
         if (jc != null) {
             jc.CallStatic("CancelNotification", new object[] { id });
         }
@@ -83,7 +83,7 @@ internal class AndroidLocalNotification {
 
     public static void CancelAllNotifications() {
         if (!EnableNotifications) { return; }
-        var jc = new AndroidJavaClass(fullClassName);
+        using var jc = new AndroidJavaClass(fullClassName);
         if (jc != null) {
             jc.CallStatic("CancelAll", new object[] { });
         }

@@ -53,7 +53,7 @@ public class AppstoreHandler : MonoBehaviour
     {
         // Invoke finds the method by its name string, so renaming _CallCallbacks breaks this call
         // without a compile error.
-        Invoke("_CallCallbacks", 0.1f);
+        Invoke("_CallCallbacks", delay);
     }
 
     public void AppstoreClosed()

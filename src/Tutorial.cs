@@ -67,6 +67,8 @@ public class Tutorial : MonoBehaviour
 
     public void Start()
     {
+        if (hand != null && hand.Hand != null)
+            Destroy(hand.Hand.gameObject);
         hand = new HandData();
         hand.Hand = UnityExt.Instantiate(HandPrefab, transform, true, false);
 

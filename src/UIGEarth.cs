@@ -244,7 +244,7 @@ public partial class UIGEarth : UIGamePage
         }
         public TimeFormat SetVisibility(ItemVis vis)
         {
-            Seconds = vis; Minutes = vis; Hours = vis; Days = vis; return this;
+            Seconds = vis; Minutes = vis; Hours = vis; Days = vis; Years = vis; return this;
         }
         /// <summary>
         /// Index order is years, days, hours, minutes, seconds, which must match t_timeSpans and

@@ -399,8 +399,8 @@ public class UIGame : MonoBehaviour
 
     /// <summary>
     /// Rounds to the step StringifyCost prints in each range, so values that look alike compare
-    /// equal. 123456 gives 123000, and 1.23e9 gives 1.2e9. Below 100 the step is 0.1 and the result
-    /// stays in tenths: 42.37 gives 424, which is used only for comparing.
+    /// equal. The result counts tenths in every range, so no two ranges meet: 123456 gives 1230000,
+    /// 1.23e9 gives 1.2e10, and below 100, where the step is 0.1, 42.37 gives 424.
     /// </summary>
     private static long Shortify(float cost)
     {
@@ -421,7 +421,7 @@ public class UIGame : MonoBehaviour
             mod = 1;
         else
             mod = .1f;
-        return (long)(Math.Round(cost / mod) * (mod > 1 ? mod : 1));
+        return (long)(Math.Round(cost / mod) * mod * 10);
     }
     private static bool ChangedShortified(ref long dest, long value)
     {

@@ -90,6 +90,7 @@ public class UISInApp_Item : MonoBehaviour, IInterceptUpgrade
 
     private void UpdateText()
     {
+        cost = -9999;
     }
 
     /// <summary>
@@ -130,8 +131,8 @@ public class UISInApp_Item : MonoBehaviour, IInterceptUpgrade
     }
 
     /// <summary>
-    /// Cache key for the text last written to TXT_Buy. It starts at -9999 so the first frame always
-    /// writes.
+    /// Cache key for the text last written to TXT_Buy. It starts at -9999, and UpdateText puts it
+    /// back, so the next frame always writes.
     /// </summary>
     private long cost = -9999;
 
@@ -256,7 +257,7 @@ public class UISInApp_Item : MonoBehaviour, IInterceptUpgrade
                 case "$": id = displayItem.Data.CostStr.GetHashCode() + unlocked.GetHashCode(); break;
             }
 
-            if (Changed(ref cost, id))
+            if (Changed(ref cost, displayItem.AutoPurchased ? -2 : id))
             {
                 TXT_Buy.text = displayItem.AutoPurchased ? "Complete"
                     : currency == "claim" ? "Claim"

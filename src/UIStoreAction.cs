@@ -92,6 +92,11 @@ public class UIStoreAction : MonoBehaviour
         }
     }
 
+    public void OnDestroy()
+    {
+        RemoteSettings.Updated -= RemoteSettings_Updated;
+    }
+
     public void OnEnable()
     {
         UpdateLabel();
