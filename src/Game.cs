@@ -248,15 +248,15 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
         this.CoinsField.Value = gameMeta.Coins;
         this.StageMetas = gameMeta.StageMetas;
         this.UpdateTime = gameMeta.UpdateTime;
-        // StageMetas remains the loaded array, so the loops below cover as many stages as the save
-        // holds.
+        // StageMetas is resized to the current stages, so stages the save lacks start empty.
         if (this.StageMetas.Length != this.Stages.Length)
         {
             var resized = new StageMeta[this.Stages.Length];
             this.StageMetas.CopyTo(resized, 0);
+            this.StageMetas = resized;
         }
 
-        for (int i = 0; i < StageMetas.Length; i++)
+        for (int i = 0; i < gameMeta.StageMetas.Length; i++)
         {
             this.StageMetas[i] = gameMeta.StageMetas[i];
         }
@@ -611,7 +611,7 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
             var se = simA + (float)te.TotalSeconds;
             se = Mathf.Min(simB, se);
 
-            var factor = this.GetProductionFactor(this.UpdateTime + ts);
+            var factor = this.GetProductionFactor(now - timePassed + ts);
 
             for (int i = 0; i < Stages.Length; i++)
             {
@@ -1080,7 +1080,7 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
         if (v >= 0)
             return (long)v;
 
-        return (long)(v + 0.99999f);
+        return (long)Math.Floor(v);
     }
 
     public Tower SpawnTower(TowerType type, bool isReward)

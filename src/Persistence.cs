@@ -443,6 +443,7 @@ public class Persistence : UnityEngine.MonoBehaviour {
                 if (!init) {
                     if (callback != null)
                         callback(null);
+                    return;
                 }
                 query.Load(callback);
             });

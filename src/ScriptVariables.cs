@@ -72,6 +72,7 @@ public class ScriptVariables
 
         public T CachedValue;
         protected bool cacheInvalid = false;
+        protected int nextId = 0;
 
         #endregion Variables
 
@@ -120,9 +121,9 @@ public class ScriptVariables
                 if (Augmentations == null)
                     Augmentations = new List<Augmentation>();
 
-                // A new id is one more than the last entry's Id. Example: with a last Id of 4, the
-                // next sustained id is 5.
-                int id = (Augmentations.Count > 0) ? (Augmentations[Augmentations.Count - 1].Id + 1) : 0;
+                // A new id is one more than the last id handed out. Example: after ids 0 to 4, the
+                // next sustained id is 5, even once 4 is removed.
+                int id = nextId++;
                 Augmentations.Add(new Augmentation(op, value, sustained, id));
                 return id;
             }
@@ -151,9 +152,9 @@ public class ScriptVariables
             for (; a < Augmentations.Count; a++)
             {
                 Augmentation aug = Augmentations[a];
-                if (aug.IsSustained)
+                if (!aug.IsSustained)
                 {
-                    int attempt = AttemptCollapse(a, aug);
+                    int attempt = AttemptCollapse(a - 1, aug);
                     if (attempt != -2)
                     {
                         Augmentations.RemoveAt(a);
@@ -192,15 +193,16 @@ public class ScriptVariables
 
         /// <summary>
         /// An entry of op baseOp can absorb sup without changing the result. Example: Add 3
-        /// followed by Sub 1 becomes Add 2, and Mul 2 followed by Div 4 becomes Mul 0.5. Sub and
-        /// Div entries never absorb anything.
+        /// followed by Sub 1 becomes Add 2, and Mul 2 followed by Div 4 becomes Mul 0.5. Override,
+        /// Sub and Div entries never absorb anything; an Override entry is always sustained, and
+        /// nothing is folded beneath it.
         /// </summary>
         private bool IsCompatible(Operations baseOp, Operations sup)
         {
             switch (baseOp)
             {
                 case Operations.Override:
-                    return true;
+                    return false;
                 case Operations.Add:
                     return (sup == Operations.Add) || (sup == Operations.Sub);
                 case Operations.Mul:

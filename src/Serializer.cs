@@ -48,7 +48,7 @@ public abstract class Serializer
         bool written = Serialize(ref len);
         if (len >= 0)
         {
-            if (len != (data != null ? data.Length : 0))
+            if (data == null || len != data.Length)
                 data = new int[len];
 
             for (int a = 0; a < len; a++)
@@ -64,7 +64,7 @@ public abstract class Serializer
         bool written = Serialize(ref len);
         if (len >= 0)
         {
-            if (len != (data != null ? data.Length : 0))
+            if (data == null || len != data.Length)
                 data = new string[len];
 
             for (int a = 0; a < len; a++)

@@ -729,16 +729,16 @@ public class Stage : MonoBehaviour
         }
         else // Towers may be spawned at random in the area
         {
-            if (meta.Towers == null || meta.Towers.Length != this.Towers.Count)
-            {
-                meta.Towers = new StageMeta.TowerMeta[this.Towers.Count]; // Constructors are expensive
-            }
-
             try
             {
                 this.CleanupTowers();
             }
             catch { }
+
+            if (meta.Towers == null || meta.Towers.Length != this.Towers.Count)
+            {
+                meta.Towers = new StageMeta.TowerMeta[this.Towers.Count]; // Constructors are expensive
+            }
 
             for (int i = 0; i < this.Towers.Count; ++i)
             {
@@ -828,8 +828,12 @@ public class Stage : MonoBehaviour
                 var towers = this.Towers.ToArray();
                 for (int i = 0; i < towers.Length; ++i)
                 {
-                    towers[i].Destroy();
-                    UnityEngine.Object.Destroy(towers[i].gameObject);
+                    try
+                    {
+                        towers[i].Destroy();
+                        UnityEngine.Object.Destroy(towers[i].gameObject);
+                    }
+                    catch { }
                 }
             }
             catch { }
@@ -1093,9 +1097,8 @@ public class Stage : MonoBehaviour
         if (this.BuffEntity != null)
         {
             this.BuffEntity.Initialise(this);
+            this.BuffEntity.UpdateDrag(pos);
         }
-
-        this.BuffEntity.UpdateDrag(pos);
 
         return this.BuffEntity;
     }

@@ -130,7 +130,7 @@ public class SummationStack<Itm, Res>
             i2.Duration = duration;
         i2.StartTime = Time.time;
         i2.Duration = -Mathf.Abs(i2.Duration);
-        if (i2.Duration >= 0) i2.Duration = float.Epsilon;
+        if (i2.Duration >= 0) i2.Duration = -float.Epsilon;
         Items[a] = i2;
     }
 

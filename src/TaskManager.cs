@@ -57,6 +57,7 @@ public class TaskManager : MonoBehaviour
       if (serializer.Serialize(ref fileId) && manager != null)
       {
         //If it does not exist anymore, log
+        task = null;
         for (int j = 0; j < manager.Tasks.Length; ++j)
         {
           if (manager.Tasks[j].FileID == fileId)

@@ -190,7 +190,8 @@ public struct TextParser
         {
             int ie = c == '"' ? ParseString(String, I) : ParseBrackets(String, I);
             string res = String.Substring(I + 1, ie - I - 1);
-            I = ie + 1;
+            I = Mathf.Min(ie + 1, End);
+            DoWS();
             return res;
         }
         else
@@ -561,6 +562,7 @@ public struct TextParser
     /// </summary>
     public static bool? ReadBool(string str, ref int s, int end)
     {
+        str = str.Substring(0, end);
         string match = ReadMatchNoCase(str, s, _trueValues);
         if (match == null)
         {

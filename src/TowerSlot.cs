@@ -23,6 +23,7 @@ public class TowerSlot : MonoBehaviour
     public void Awake()
     {
         Tower = GetComponentInChildren<Tower>();
+        if (Tower != null) lockedCount++;
         UpdateColor();
     }
 
@@ -75,7 +76,7 @@ public class TowerSlot : MonoBehaviour
     public void NotifySlam(bool sound = true)
     {
         Stage.Camera.Shake(0.05f, 0.1f);
-        if (SlamSound != null) SlamSound.Play(transform.position, 0, 1);
+        if (sound && SlamSound != null) SlamSound.Play(transform.position, 0, 1);
         if (Stage.SmokeParticles != null)
         {
             Stage.SmokeParticles.transform.position = transform.position;

@@ -106,6 +106,9 @@ public class Track : MonoBehaviour {
 	/// projected gap, stopping once the gap is within 0.05.
 	/// </summary>
 	public TrackPosition GetNearestPoint( Vector3 position ) {
+		if ( nodes.Count == 0 ) {
+			return new TrackPosition(this);
+		}
 		float distance = 0;
 		int nearestN = -1;
 		float nearestDistance = float.MaxValue;

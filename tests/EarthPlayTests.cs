@@ -254,6 +254,12 @@ public class EarthPlayTests
         play.Do("wait 1");
         Assert.Equal(2, Pods());
         Assert.True(HoldsPod(stage, 5));
+
+        // A slot that holds its tower from its start (as a scene has it) is taken until the tower leaves.
+        var built = UnityEngine.Object.Instantiate(stage.TowerSlots[5], stage.World);
+        Assert.False(built.Available);
+        built.Unbind(built.Tower);
+        Assert.True(built.Available);
     }
 
     static bool HoldsPod(Stage stage, int slot) => stage.TowerSlots[slot].Tower is TowerBox;

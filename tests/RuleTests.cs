@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -98,5 +99,73 @@ public class RuleTests
         Assert.Equal(3, t.TakeInt());
         Assert.Equal(7, t.TakeInt(7));
         Assert.True(t.Match(']'));
+
+        // Item: a quoted item and the separator after it.
+        var item = new TextParser("\"a b\" , x", 0, -1, true, "");
+        Assert.Equal("a b", item.TakeItem());
+        Assert.True(item.Match(','));
+    }
+
+    [Fact]
+    public void ScriptVariablesKeepEachSustainedChangeRemovableAndInItsPlace()
+    {
+        const ScriptVariables.Operations Add = ScriptVariables.Operations.Add;
+        // Removing one sustained change leaves the next removable.
+        var v = new ScriptVariables.VariableInstance_Float();
+        int a = v.Append(Add, 5, true), b = v.Append(Add, 2, true);
+        v.Remove(a);
+        v.Remove(b);
+        Assert.Equal(0, v.Get());
+
+        // An id handed out after a lasting change is new, so Remove takes the change it names.
+        v = new ScriptVariables.VariableInstance_Float();
+        a = v.Append(Add, 1, true);
+        v.Append(ScriptVariables.Operations.Mul, 2, false);
+        v.Append(Add, 5, true);
+        v.Remove(a);
+        Assert.Equal(5, v.Get());
+
+        // A lasting change after a sustained override applies on top of it.
+        v = new ScriptVariables.VariableInstance_Float();
+        v.Append(ScriptVariables.Operations.Override, 10, true);
+        v.Append(Add, 3, false);
+        Assert.Equal(13, v.Get());
+    }
+
+    [Fact]
+    public void SerializerReadsAnEmptyArrayAsEmptyAndNullAsNull()
+    {
+        var stream = new MemoryStream();
+        var w = new SerialWriter(stream);
+        int[] ints = new int[0], none = null;
+        string[] strings = new string[0];
+        w.Serialize(ref ints); w.Serialize(ref none); w.Serialize(ref strings);
+        w.Flush();
+        var r = new SerialReader(new MemoryStream(stream.ToArray()));
+        ints = null; none = new int[1]; strings = null;
+        r.Serialize(ref ints); r.Serialize(ref none); r.Serialize(ref strings);
+        Assert.Empty(ints);
+        Assert.Null(none);
+        Assert.Empty(strings);
+    }
+
+    [Fact]
+    public void SummationStackDropsTheWeightOfAnItemRemovedThatCameInAtOnce()
+    {
+        Engine.Reset();
+        var s = new SummationStack<float, float>((res, v, amount) => res + v * amount);
+        s.Add(1, 0, 0);
+        s.Add(2, 0, 0);
+        s.Remove(2);
+        Engine.Run(0.1f);
+        Assert.Equal(1, s.GetValue(), 3);
+    }
+
+    [Fact]
+    public void AnEmptyTrackGivesItsStartAsTheNearestPoint()
+    {
+        Engine.Reset();
+        var track = new GameObject("Track").AddComponent<Track>();
+        Assert.Equal(0, track.GetNearestPoint(Vector3.one).NodeId);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -50,7 +51,13 @@ public class SaveTests
 
         play = play.Restart();
         game = Play.Find<Game>();
-        Assert.InRange(game.BioMass, saved.Biomass, saved.Biomass * 1.01);
+        // The first frame's catch-up may pay each tower off screen the shot its new timeline starts with.
+        double firstShots = 0;
+        foreach (var stage in game.Stages)
+            if (stage != game.Stage)
+                foreach (var tower in stage.Towers)
+                    firstShots += tower.Type.GruntTypes.Max(t => t.Grunt.Income) * game.ProductionFactor;
+        Assert.InRange(game.BioMass, saved.Biomass, saved.Biomass * 1.01 + firstShots);
         Assert.True(game.Tutorial.HasPassed(20));
         play.Do("wait 2");
         Assert.Contains("Resources/Coins: 40", play.Screen());
@@ -198,6 +205,8 @@ public class SaveTests
         game.Stages[1].Spawn(game.Stages[1].TowerTypes[1]);
         game.Stages[1].NotifySlotChanged();
         game.NotifyCoinIncome(12);
+        game.TaskManager.Tasks[0].FileID = "gone";           // a task the next version no longer has
+        game.TaskManager.Tasks[0].CompleteCount = 2;
         game.Persistence.PerformSave(false);
         var meta = Slot(0);
         Assert.Equal(Persistence.SerialVersion, meta.SerialVersion);
@@ -208,6 +217,8 @@ public class SaveTests
 
         play = play.Restart();
         Assert.Single(Play.Find<Game>().StageMetas[1].Towers, t => t);
+        Assert.Contains("Unable to find task gone", play.Log);
+        Assert.Equal(0, Play.Find<Game>().TaskManager.Tasks[0].CompleteCount);
         Assert.Equal(12, Slot(1).Coins);
         Play.Find<Game>().NotifyCoinIncome(8);
         Saves.PerformSave(false);
@@ -220,6 +231,16 @@ public class SaveTests
         Assert.Contains("[Analytics] loaderror", play.Log);
         Assert.Contains("Using fallback save: GAME_Save1", play.Log);
         Assert.Contains("Resources/Coins: 20", play.Screen());
+
+        // A save of an older version with fewer stages: the stages it lacks start empty.
+        game = Play.Find<Game>();
+        game.StageMetas = game.StageMetas[..2];
+        Saves.PerformSave(false);
+        play = play.Restart();
+        game = Play.Find<Game>();
+        game.Stages[2].Spawn(game.Stages[2].TowerTypes[1]);
+        game.Stages[2].NotifySlotChanged();
+        Assert.Single(game.StageMetas[2].Towers, t => t);
     }
 
     [Fact]
