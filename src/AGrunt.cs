@@ -151,8 +151,8 @@ public class AGrunt : AlienEntity, IAlienDamageable
             if (attackBeginTime != -1f)
             {
                 var id = GetAttackId(Time.time - attackBeginTime);
-                var time = GetAttackTime(id);
-                var timing = GetAttackAnimationTiming(time, id + 1);
+                var time = Time.time - attackBeginTime;
+                var timing = GetAttackAnimationTiming(time, id);
                 // Stretches along z with amplitude 0.5 fading to 0 as timing goes from 0 to 1.
                 transform.localScale = new Vector3(1f, 1f, 1f + 0.5f * Mathf.Sin(timing * 20f) * (1f - timing));
             }

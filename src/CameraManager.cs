@@ -114,7 +114,7 @@ public class CameraManager : MonoBehaviour
         if (modification == null)
             return;
 
-        var prevAmnt = modification.DurationIn > 0 ? Mathf.Clamp01((Time.time - modification.StartTime - modification.DurationIn) / modification.DurationIn) : 1;
+        var prevAmnt = modification.DurationIn > 0 ? Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn) : 1;
         modification.DurationOut = duration;
         // Rewinds StartTime into the fade-out at the point where the weight equals prevAmnt, so
         // the weight carries on without a jump. Example: prevAmnt 1 with duration 0.5 fades fully

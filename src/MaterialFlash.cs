@@ -52,6 +52,8 @@ public struct MaterialFlash
                 for (int j = 0; j < flashMaterials[i].Length; j++)
                 {
                     var source = materials[i][j];
+                    if (source == null)
+                        continue;
                     Material mat = null;
                     if(!dict.TryGetValue(source, out mat))
                     {
@@ -74,7 +76,8 @@ public struct MaterialFlash
             {
                 var flashMats = flashMaterials[i];
                 for (int j = 0; j < flashMats.Length; j++)
-                    flashMats[j].color = color;
+                    if (flashMats[j] != null)
+                        flashMats[j].color = color;
                 Renderers[i].sharedMaterials = flashMats;
             }
         }

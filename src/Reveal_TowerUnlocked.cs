@@ -60,7 +60,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
         GlowQuad.gameObject.SetActive(false);
         DetailsPanel.gameObject.SetActive(false);
         // Collected once so the panel's text can fade out together.
-        DetailRenderers = DetailsPanel.GetComponentsInChildren<Renderer>();
+        DetailRenderers = DetailsPanel.GetComponentsInChildren<Renderer>(true);
         Update();
 
         if (Sound_Begin != null)
@@ -152,7 +152,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
         if (Tower != null)
         {
             // Show.
-            if (TimeSinceShow >= 0.5f && TimeSinceShow - Time.deltaTime < 0.5f && Tower is TowerLaser)
+            if (TimeSinceShow >= 0.5f && TimeSinceShow - Time.unscaledDeltaTime < 0.5f && Tower is TowerLaser)
             {
                 TowerLaser towerLaser   = (TowerLaser)Tower;
                 towerLaser.Shoot.Reset();
@@ -180,7 +180,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
             }
         }
 
-        if (TimeSinceShow >= 1.83f && TimeSinceShow - Time.deltaTime < 1.83f)
+        if (TimeSinceShow >= 1.83f && TimeSinceShow - Time.unscaledDeltaTime < 1.83f)
         {
             if (PulseParticles != null)
             {

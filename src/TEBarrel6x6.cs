@@ -85,7 +85,7 @@ public class TEBarrel6x6 : TEffect
                     ShootAudio.Play(transform.position);
             }
 
-            oldR = r;
+            oldR = Mathf.Max(oldR, r);
         }
     }
 

@@ -47,7 +47,7 @@ public class TrackMesh : MonoBehaviour {
 					float emit = Mathf.Min(node.Distance, end - lastDistance);
 					// Curves are sampled every 0.2 units. Straight nodes get no inner samples
 					// because the strip runs straight between their pairs.
-					for ( float dist = 0 ; dist < emit ; dist += 0.2f ) {
+					for ( float dist = Mathf.Max(0, start - lastDistance) ; dist < emit ; dist += 0.2f ) {
 						Vector2 pos = node.GetAt(dist);
 						Vector2 norm = node.DirectionAt(dist),
 								dir = new Vector2(norm.y, -norm.x);

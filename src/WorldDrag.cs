@@ -80,7 +80,7 @@ public class WorldDrag : CameraDraggable
 	{
 		if (DragActive)
 		{
-			transform.position = startPos.Y(transform.position.y);
+			Camera.transform.position = startPos.Y(Camera.transform.position.y);
 			startPos = Vector2.zero;
 			dragActiveTime = Time.time;
 		}

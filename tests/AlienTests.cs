@@ -151,9 +151,15 @@ public class AlienTests
         var near = Camera.main.WorldToScreenPoint(Play.Find<AlienStage>().transform.TransformPoint(3, 0, 2));
         play.Do("touch " + (int)near.x + " " + (int)near.y);
         var soldier = All<TerranSoldier>().Single();
-        for (int i = 0; i < 180 && soldier != null && soldier.Health.HP == 2; i++)
-            play.Do("wait 0.5");
+        // The attacking grunt stretches along z and back with each hit.
+        var z = new System.Collections.Generic.List<float>();
+        for (int i = 0; i < 1800 && soldier != null && soldier.Health.HP == 2; i++)
+        {
+            play.Do("wait 0.05");
+            z.AddRange(All<AGrunt>().Select(g => g.transform.localScale.z));
+        }
         Assert.True(soldier == null || soldier.Health.HP < 2);
+        Assert.Contains(z, v => v > 1.05f);
         Assert.DoesNotContain("[Exception]", play.Log);
     }
 

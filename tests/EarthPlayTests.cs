@@ -119,7 +119,9 @@ public class EarthPlayTests
         var reveal = play.Do("wait 1", "screen");
         Assert.Contains("Details/Name: Turret 2", reveal);
         Assert.DoesNotContain("Globe", reveal);
-        play.Do("wait 4", "click Speech");
+        // The name fades out before the reveal ends.
+        Assert.DoesNotContain("Details/Name", play.Do("wait 3.2", "screen"));
+        play.Do("wait 0.8", "click Speech");
         var t2 = slots[4].Tower;
         Assert.Equal("Turret 2", t2.Type.Name);
         var a = stage.Towers.First(t => t != t2);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -167,5 +168,72 @@ public class RuleTests
         Engine.Reset();
         var track = new GameObject("Track").AddComponent<Track>();
         Assert.Equal(0, track.GetNearestPoint(Vector3.one).NodeId);
+    }
+
+    [Fact]
+    public void DamageFlashTintsEachMaterialAndLeavesAnEmptySlotEmpty()
+    {
+        Engine.Reset();
+        var go = new GameObject("Unit");
+        var rend = go.AddComponent<MeshRenderer>();
+        var body = new Material((Shader)null);
+        rend.sharedMaterials = new[] { body, null };
+        var flash = new MaterialFlash();
+        flash.UpdateState(go, Color.red);
+        Assert.Equal(Color.red, rend.sharedMaterials[0].color);
+        Assert.True((object)rend.sharedMaterials[1] == null);
+        flash.UpdateState(go, Color.clear);
+        Assert.Same(body, rend.sharedMaterials[0]);
+    }
+
+    [Fact]
+    public void BarrelRetriggeredWithinHalfASecondFiresNoRowTwice()
+    {
+        Engine.Reset();
+        var batch = new GameObject("Bullets").AddComponent<BulletBatch>();
+        var filter = batch.gameObject.AddComponent<MeshFilter>();
+        var barrel = new GameObject("Barrel").AddComponent<TEBarrel6x6>();
+        barrel.Bullets = batch;
+        Engine.Run(0.1f);
+        barrel.Trigger(Time.time);
+        Engine.Run(0.25f);              // rows 0-2 of 6 fired
+        barrel.Trigger(Time.time);      // again: the rows fired count, the other three follow
+        Engine.Run(0.6f);
+        Assert.Equal(6 * 6 * 4, filter.sharedMesh.vertices.Length);
+    }
+
+    [Fact]
+    public void ACancelledCameraDragPutsTheCameraBackWhereItStarted()
+    {
+        Engine.Reset();
+        var cam = new GameObject("Camera").AddComponent<Camera>();
+        cam.gameObject.tag = "MainCamera";
+        cam.transform.position = new Vector3(5, 10, 5);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var drag = new GameObject("Drag").AddComponent<WorldDrag>();
+        drag.Camera = cam;
+        var press = new Performance(new List<Vector2> { new Vector2(540, 960) });
+        press.Update(new List<Vector2> { new Vector2(640, 960) });
+        drag.UpdateInteraction(press);
+        Assert.NotEqual(5f, cam.transform.position.x);
+        drag.CancelInteraction(press);
+        Assert.Equal(new Vector3(5, 10, 5), cam.transform.position);
+        Assert.Equal(Vector3.zero, drag.transform.position);
+    }
+
+    [Fact]
+    public void ATrackMeshFromInsideACurveRunsOnFromItsStart()
+    {
+        Engine.Reset();
+        var track = new GameObject("Track").AddComponent<Track>();
+        track.nodes.Add(new Track.Node { Direction = Vector2.up, Distance = 2, Radius = 2 });
+        var filter = track.gameObject.AddComponent<MeshFilter>();
+        var strip = track.gameObject.AddComponent<TrackMesh>();
+        strip.Track = track;
+        strip.UpdateMesh(1, float.MaxValue);
+        var uv = filter.sharedMesh.uv;
+        Assert.Equal(1f, uv[0].y);
+        for (int i = 2; i < uv.Length; i++)
+            Assert.True(uv[i].y >= uv[i - 2].y, "the strip folds back at pair " + i / 2);
     }
 }

@@ -38,4 +38,19 @@ public class StageSwitchTests
         Assert.Contains("StageName: Earth", play.Screen());
         Assert.Equal(0f, Play.Find<Game>().GetStageSoftId());
     }
+
+    [Fact]
+    public void ACameraShiftEndedAfterItsFadeInFadesOutFromItsFullWeight()
+    {
+        var play = new Play();
+        play.Do("wait 2");
+        var cams = Scene.Instance.CameraManager;
+        var rest = cams.MainCamera.transform.position.y;
+        var shift = cams.BeginModification(UnityEngine.Vector3.up, UnityEngine.Quaternion.identity, 0.5f, float.MaxValue);
+        play.Do("wait 0.6");
+        Assert.Equal(rest + 1, cams.MainCamera.transform.position.y, 3);
+        cams.EndModification(ref shift, 1);
+        play.Do("wait 0.1");
+        Assert.InRange(cams.MainCamera.transform.position.y - rest, 0.9f, 1f);
+    }
 }

@@ -149,6 +149,7 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
