@@ -237,7 +237,7 @@ public class Reveal_GiftUnlocked : MonoBehaviour
                 ithCoinTransform.localPosition = Vector3.Lerp(itemEndPos * Easing.PowerOut(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.5f + i * 0.1f, stagger)) + Vector3.up * Easing.Bounce(1f, 0f, Mathf.Lerp(-0.36363636f, 1f, Mathf.InverseLerp(0f, 0.8f + i * 0.1f, stagger))), coinEndPos_local, coinErp);
 
                 // Coin rotation.
-                ithCoinTransform.localRotation = Quaternion.AngleAxis((stagger - i * 0.2f) * 180f, Vector3.up);
+                ithCoinTransform.localRotation = Quaternion.AngleAxis(Time.deltaTime * 180f, Vector3.up) * ithCoinTransform.localRotation;
 
                 // Destroy, increment coins.
                 if (coinErp >= 1f)
@@ -328,6 +328,14 @@ public class Reveal_GiftUnlocked : MonoBehaviour
         new Vector3(-0.7f,  0.1f, 0f),
         new Vector3(-0.3f,  0.6f, 0f)
     };
+
+    public void OnDestroy()
+    {
+        // The quads' material copies made by SetA are not destroyed with the object.
+        foreach (var ren in new Renderer[] { BackgroundQuad, ForegroundQuad, GlowQuad })
+            if (ren != null)
+                Destroy(ren.material);
+    }
 
     void SetAPremult(Renderer ren, float a)
     {

@@ -49,8 +49,7 @@ public class SilhouetteAnim : MonoBehaviour
 
       //First find the closest target
       float distance = float.MaxValue;
-      // This step needs at least one enemy. With an empty list closestEnemy stays null and is
-      // dereferenced below.
+      // With an empty list closestEnemy stays null, and the turret neither turns nor fires.
       EnemyInstance closestEnemy = null;
       for (int i = 0; i < enemies.Count; ++i)
       {
@@ -62,6 +61,8 @@ public class SilhouetteAnim : MonoBehaviour
           closestEnemy = enemies[i];
         }
       }
+      if (closestEnemy == null)
+        continue;
 
       //Rotate towards this enemy
       turret.Pivot.rotation = Quaternion.RotateTowards(turret.Pivot.rotation,

@@ -168,7 +168,7 @@ public class TELaser : TEffect, ITE_Target
                 // The width axis is perpendicular to both the beam and the camera offset, so the
                 // ribbon faces the camera.
                 sidev = Vector3.Cross(forth, 
-                    transform.position - mainCamera.transform.position).normalized;
+                    transform.InverseTransformDirection(transform.position - mainCamera.transform.position)).normalized;
             }
 
             float length = visu.localScale.z;

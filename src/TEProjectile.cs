@@ -77,7 +77,7 @@ public class TEProjectile : TEffect
             if (oBullet < num - 2)
                 oBullet = num - 2;
 
-            if (oBullet != num && ShootAudio != null)
+            if (oBullet < num && ShootAudio != null)
                 ShootAudio.Play(transform.position);
 
             for (int i = oBullet + 1; i <= num; i++)
@@ -99,7 +99,7 @@ public class TEProjectile : TEffect
                             this.Size, time);
                 }
             }
-            oBullet = num;
+            oBullet = Mathf.Max(oBullet, num);
         }
     }
 
