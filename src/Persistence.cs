@@ -429,7 +429,7 @@ public class Persistence : UnityEngine.MonoBehaviour {
     }
 
     public void ClearCloudSave() {
-        CloudQuery query = this.CreatenCloudQuery();
+        CloudQuery query = this.CreateCloudQuery();
         query.Begin((init) => {
             if (init)
                 query.Clear();
@@ -438,7 +438,7 @@ public class Persistence : UnityEngine.MonoBehaviour {
 
     public void TryLoadCloudData(System.Action<byte[]> callback) {
         try {
-            CloudQuery query = this.CreatenCloudQuery();
+            CloudQuery query = this.CreateCloudQuery();
             query.Begin((init) => {
                 if (!init) {
                     if (callback != null)
@@ -459,7 +459,7 @@ public class Persistence : UnityEngine.MonoBehaviour {
 
     public void TrySaveCloudData(byte[] data, GameMeta meta, bool forceSave, System.Action<bool> callback) {
         var id = this.NotifyLoadBegin(LoadTypes.Save);
-        CloudQuery query = this.CreatenCloudQuery();
+        CloudQuery query = this.CreateCloudQuery();
         query.Begin((init) => {
             if (!init) {
                 this.NotifyLoadEnd(id);
@@ -502,7 +502,7 @@ public class Persistence : UnityEngine.MonoBehaviour {
             }
         });
     }
-    public CloudQuery CreatenCloudQuery() {
+    public CloudQuery CreateCloudQuery() {
         return new CloudQuery_GPG();
     }
 
