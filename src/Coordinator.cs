@@ -42,15 +42,15 @@ public class Coordinator : Singleton<Coordinator>
             This = context,
         };
 
-        var route = RoutineParser.LoadRoutine(reference?.Asset);
+        var routine = RoutineParser.LoadRoutine(reference?.Asset);
         // When no routine loads, including for a null reference, nothing is queued and null is
         // returned.
-        if (route == null)
+        if (routine == null)
             return null;
 
         var exec = new RoutineExecution()
         {
-            Routine = route,
+            Routine = routine,
             Reference = reference,
             Context = context,
             ExecutionContexts = new Game[] { Game.Instance },

@@ -788,18 +788,18 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
         var result = GiftPattern[this.Stats.TotalGiftsOpened % GiftPattern.Length] == '0' ? false : true;
         this.Stats.NotifyGiftOpened();
 
-        var def = new List<TowerType>();
+        var candidates = new List<TowerType>();
         for (int i = 0; i < this.Shop.AllTowerTypes.Length; i++)
         {
             bool isGolden = Shop.AllTowerTypes[i].GoldenState != TowerType.GoldenStates.None;
 
             if (result ? !isGolden : isGolden)
             {
-                def.Add(Shop.AllTowerTypes[i]);
+                candidates.Add(Shop.AllTowerTypes[i]);
             }
         }
         // If the chosen group is empty, the pick falls back to any tower type.
-        var type = def.Count == 0 ? this.Shop.AllTowerTypes.SelectRandom(int.MaxValue) : def.SelectRandom(result ? 5 : int.MaxValue);
+        var type = candidates.Count == 0 ? this.Shop.AllTowerTypes.SelectRandom(int.MaxValue) : candidates.SelectRandom(result ? 5 : int.MaxValue);
 
         var isGiven = type.GoldenState != TowerType.GoldenStates.None;
 
@@ -1085,7 +1085,7 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
 
     public Tower SpawnTower(TowerType type, bool isReward)
     {
-        Stage txsearch = null;
+        Stage ownerStage = null;
         for (int k = 0; k < Stages.Length; k++)
         {
             var s = Stages[k];
@@ -1093,7 +1093,7 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
             {
                 if (s.TowerTypes[i] == type)
                 {
-                    txsearch = s;
+                    ownerStage = s;
                     // Setting k past the end stops the outer loop at the first stage that owns the
                     // type.
                     k = 1000;
@@ -1101,37 +1101,37 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
                 }
             }
         }
-        var sptr = txsearch.Spawn(type, null, false);
+        var spawned = ownerStage.Spawn(type, null, false);
 
-        if (sptr == null && isReward)
+        if (spawned == null && isReward)
         {
-            Tower trnk = null;
+            Tower lowest = null;
             // For a reward on a full stage, the lowest-tier tower is removed to make room. Lowest
             // tier means the smallest index in TowerTypes, with 100 as the starting bound.
-            int trnkid = 100;
-            for (int i = 0; i < txsearch.Towers.Count; i++)
+            int lowestTier = 100;
+            for (int i = 0; i < ownerStage.Towers.Count; i++)
             {
-                var t = txsearch.Towers[i];
-                var tid = txsearch.TowerTypes.IndexOf(t.Type);
-                if (tid < trnkid)
+                var t = ownerStage.Towers[i];
+                var tid = ownerStage.TowerTypes.IndexOf(t.Type);
+                if (tid < lowestTier)
                 {
-                    trnkid = tid;
-                    trnk = t;
+                    lowestTier = tid;
+                    lowest = t;
                 }
             }
-            if (trnk != null)
+            if (lowest != null)
             {
-                var slot = txsearch.GetSlotForTower(trnk);
+                var slot = ownerStage.GetSlotForTower(lowest);
                 if (slot != null)
-                    slot.Unbind(trnk);
-                trnk.OnDestroy();
-                Destroy(trnk.gameObject);
+                    slot.Unbind(lowest);
+                lowest.OnDestroy();
+                Destroy(lowest.gameObject);
             }
 
-            sptr = txsearch.Spawn(type, null, false);
+            spawned = ownerStage.Spawn(type, null, false);
         }
 
-        if (sptr == null)
+        if (spawned == null)
         {
             // A failed spawn for a reward stays silent. Only a purchase or fuse shows a message.
             if (!isReward)
@@ -1143,24 +1143,24 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
                 else
                     this.MessageBox.Show("No space", "Fuse some towers to make more space.");
             }
-            return sptr;
+            return spawned;
         }
 
-        txsearch.NotifySlotChanged(null);
+        ownerStage.NotifySlotChanged(null);
 
-        this.SetStage(Array.IndexOf(Stages, txsearch));
+        this.SetStage(Array.IndexOf(Stages, ownerStage));
 
         if (isReward)
         {
             var earth = this.EarthUI;
             earth.NavigateToSelf();
 
-            TowerReveal tr = TowerRevealPrefab.Instantiate(txsearch.World, true);
-            var slot = txsearch.GetSlotForTower(sptr);
-            tr.Initialise(sptr, slot, 1.0f);
+            TowerReveal tr = TowerRevealPrefab.Instantiate(ownerStage.World, true);
+            var slot = ownerStage.GetSlotForTower(spawned);
+            tr.Initialise(spawned, slot, 1.0f);
         }
 
-        return sptr;
+        return spawned;
     }
 
     public void SetStage(Stage stage)
@@ -1434,8 +1434,8 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
     public struct DialogueJob : RoutineExecution.IJob
     {
         public DialogManager.SpeechInstance Instance;
-        bool gq;
-        public bool Allocated { get => gq; set => gq = value; }
+        bool allocated;
+        public bool Allocated { get => allocated; set => allocated = value; }
     }
     readonly List<DialogueJob> dlgJobs = new List<DialogueJob>();
 
