@@ -75,7 +75,7 @@ public class Coordinator : Singleton<Coordinator>
             var instrId = execution.InstructionId;
             for (int j = 20; j >= 0; j--)
             {
-                if (execution != null && execution.Execute(mode) && execution != null && execution.InstructionId != instrId)
+                if (execution != null && execution.Execute(mode) && execution.InstructionId != instrId)
                     continue;
 
                 i = -1;

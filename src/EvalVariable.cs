@@ -98,7 +98,7 @@ public struct EvalVariable
     {
         // This is true only for the exact T the pool was built with. An int variable is not
         // IsType<long>.
-        return Pool as UntypedVariablePool<T> is UntypedVariablePool<T>;
+        return Pool is UntypedVariablePool<T>;
     }
 
     public T Get<T>()

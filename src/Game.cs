@@ -422,7 +422,7 @@ public class Game : MonoBehaviour, IValueContainer, IExecutionContext
                 var umsid = GetUnlockedStageId();
                 // The camera position is clamped to unlocked stages. Only the nearest whole stage
                 // is active, and it is scaled by Size/size so it appears at the current zoom.
-                var fsid = Mathf.Clamp(GetStageId(size), 0, (float)umsid);
+                var fsid = Mathf.Clamp(GetStageId(size), 0, umsid);
                 var isid = Mathf.RoundToInt(fsid);
                 for (int i = 0; i < this.Stages.Length; i++)
                 {

@@ -93,7 +93,7 @@ public class Mathf2
     public static float Fact(float value, float interval)
     {
         // Floor wraps negatives into [0, interval) too: -1 with interval 4 gives 3.
-        value -= (float)Mathf.Floor(value / interval) * interval;
+        value -= Mathf.Floor(value / interval) * interval;
 
         return value;
     }

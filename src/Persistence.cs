@@ -417,7 +417,6 @@ public class Persistence : UnityEngine.MonoBehaviour {
         var reader = new SerialReader(new MemoryStream(data)) {
             Version = Persistence.SerialVersion
         };
-        reader.Version = Persistence.SerialVersion;
         GameMeta meta = Persistence.Serialize(reader, null);
         // Version now holds the file's version, not the current one set above.
         serialVersion = reader.Version;
