@@ -14,7 +14,7 @@ public struct GameMeta
     /// <summary>
     /// Saves written with a serial version above 15 are treated as incompatible.
     /// </summary>
-    public bool Incompatible => SerialVersion > 15;
+    public bool Incompatible => SerialVersion > Persistence.SerialVersion;
 
     public override string ToString()
     {
