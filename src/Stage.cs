@@ -110,7 +110,7 @@ public class Stage : MonoBehaviour
                 }
 
                 // Only towers whose golden state is Enabled show buffed particles.
-                if (tower.Type.GoldenState == TowerType.GoldenStates.Enabled && Time.time > (float)this.towerEmit[i])
+                if (tower.Type.GoldenState == TowerType.GoldenStates.Enabled && Time.time > this.towerEmit[i])
                 {
                     this.BuffedParticles.Emit(new ParticleSystem.EmitParams
                     {
@@ -173,9 +173,7 @@ public class Stage : MonoBehaviour
             avgTotal += aimType.Grunt.Income * chance;
         }
 
-        float avg = avgTotal / avgShot;
-
-        return avg;
+        return avgTotal / avgShot;
     }
 
     /// <summary>
@@ -235,9 +233,7 @@ public class Stage : MonoBehaviour
             return this.Gifts[0];
         }
 
-        var g = Game.GiftPrefab.Create(this);
-
-        return g;
+        return Game.GiftPrefab.Create(this);
     }
 
     /// <summary>
@@ -250,9 +246,7 @@ public class Stage : MonoBehaviour
 
         float avg = GetAverageIncomePerShot(meta);
 
-        float perSecond = avg / interval;
-
-        return perSecond;
+        return avg / interval;
     }
 
 
