@@ -160,20 +160,20 @@ public class Stage : MonoBehaviour
     /// </summary>
     public virtual float GetAverageIncomePerShot(StageMeta.TowerMeta meta)
     {
-        float avgShot = 0;
-        float avgTotal = 0;
+        float totalChance = 0;
+        float totalIncome = 0;
 
-        var towerTypes = meta.Type.GruntTypes;
+        var gruntTypes = meta.Type.GruntTypes;
 
-        for (int i = 0; i < towerTypes.Length; ++i)
+        for (int i = 0; i < gruntTypes.Length; ++i)
         {
-            var aimType = towerTypes[i];
+            var aimType = gruntTypes[i];
             float chance = aimType.Chance;
-            avgShot += chance;
-            avgTotal += aimType.Grunt.Income * chance;
+            totalChance += chance;
+            totalIncome += aimType.Grunt.Income * chance;
         }
 
-        return avgTotal / avgShot;
+        return totalIncome / totalChance;
     }
 
     /// <summary>
@@ -758,10 +758,10 @@ public class Stage : MonoBehaviour
     {
         try
         {
-            var boxDrops2 = base.GetComponentsInChildren<BoxDropIn>();
-            for (int i = 0; i < boxDrops2.Length; ++i)
+            var boxDrops = base.GetComponentsInChildren<BoxDropIn>();
+            for (int i = 0; i < boxDrops.Length; ++i)
             {
-                var child = boxDrops2[i].gameObject;
+                var child = boxDrops[i].gameObject;
                 UnityEngine.Object.Destroy(child);
             }
         }
