@@ -311,7 +311,7 @@ public class ScriptVariables
 
     public void Remove(string name, int id)
     {
-        VariableInstance_Float inst = (VariableInstance_Float)GetVariable(name);
+        VariableInstance_Float inst = GetVariable(name);
         if (inst != null)
             inst.Remove(id);
     }
@@ -321,7 +321,7 @@ public class ScriptVariables
     /// </summary>
     public float? Get(string name)
     {
-        VariableInstance_Float inst = (VariableInstance_Float)GetVariable(name);
+        VariableInstance_Float inst = GetVariable(name);
         return inst != null ? (float?)inst.Get() : null;
     }
 
