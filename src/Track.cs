@@ -225,12 +225,10 @@ public class Track : MonoBehaviour {
 		public void Add( float dist ) {
 			NodePos += dist;
 			while ( NodeId < Track.nodes.Count - 1 && NodePos > Track.nodes[NodeId].Distance ) {
-				float rest = NodePos;
-				NodePos = rest - Track.nodes[NodeId].Distance;
+				NodePos -= Track.nodes[NodeId].Distance;
 				NodeId ++;
 			}
-			float nm = NodePos;
-			NodePos = Math.Min( nm, Track.nodes[NodeId].Distance );
+			NodePos = Math.Min( NodePos, Track.nodes[NodeId].Distance );
 		}
 		/// <summary>
 		/// Borrows from earlier nodes and clamps at the start of node 0.
