@@ -234,10 +234,10 @@ public class SpawnerPlanned : Spawner
         float dist = float.MaxValue;
         for (int j = 0; j < Plans.Count; j++)
         {
-            var itemsRef = Plans[j];
-            for (int k = 0; k < itemsRef.Items.Count; k++)
+            var plan = Plans[j];
+            for (int k = 0; k < plan.Items.Count; k++)
             {
-                var v = GetPosition(time, itemsRef.Items[k]) - pos;
+                var v = GetPosition(time, plan.Items[k]) - pos;
                 var d = v.XZ().sqrMagnitude;
                 if (d < dist)
                     dist = d;

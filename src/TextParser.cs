@@ -125,9 +125,9 @@ public struct TextParser
 
     public string TakeUntil(string marker, bool skipMarker = true)
     {
-        Vector2Int str = GetIndexUntil(marker, skipMarker);
+        Vector2Int span = GetIndexUntil(marker, skipMarker);
         // An empty span gives null, not "".
-        return str.y == 0 ? null : String.Substring(str.x, str.y);
+        return span.y == 0 ? null : String.Substring(span.x, span.y);
     }
 
     /// <summary>
