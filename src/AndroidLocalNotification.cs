@@ -27,7 +27,7 @@ internal class AndroidLocalNotification {
     /// </summary>
     static AndroidLocalNotification() {
         using (AndroidJavaClass verClass = new AndroidJavaClass("android.os.Build$VERSION")) {
-            AndroidVersion = (int)verClass.GetStatic<int>("SDK_INT");
+            AndroidVersion = verClass.GetStatic<int>("SDK_INT");
         }
     }
 
@@ -37,7 +37,7 @@ internal class AndroidLocalNotification {
 
     public static void SendNotification(int id, TimeSpan delay, string title, string message) {
         // The int cast drops fractional seconds: 90.7 s schedules at 90 s.
-        SendNotification(id, (long)(int)delay.TotalSeconds, title, message, new Color(0.25f, 0.25f, 0.4f), true, false, true, string.Empty);
+        SendNotification(id, (int)delay.TotalSeconds, title, message, new Color(0.25f, 0.25f, 0.4f), true, false, true, string.Empty);
     }
 
     public static void SendNotification(int id, long delay, string title, string message, Color32 bgColor,
