@@ -43,8 +43,7 @@ public class DLG_IAPFlashy : DialogBox
 		// Set data
 		if (TXT_Description != null)
 		{
-			Item_IAP.InAppData id=item.Item.Data;
-			TXT_Description.text = id.Description;
+			TXT_Description.text = item.Item.Data.Description;
 		}
 
 		Show();

@@ -29,8 +29,6 @@ public class SR_AlienHome : SceneRoot<SR_AlienHome>
 
     public static SR_AlienHome GetInstance()
     {
-        var instance = SR_AlienHome.GetInstance(SceneName);
-
-        return instance;
+        return SR_AlienHome.GetInstance(SceneName);
     }
 }

@@ -70,8 +70,7 @@ public class SR_BlackHole : SceneRoot<SR_BlackHole> {
 		if ( !Require() ) {
 			return null;
 		}
-		SR_BlackHole instance = GetInstance();
-		return instance;
+		return GetInstance();
 	}
 	public static new SR_BlackHole GetInstance() {
 		return SceneRoot<SR_BlackHole>.GetInstance(SceneName);

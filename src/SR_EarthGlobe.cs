@@ -16,7 +16,7 @@ public class SR_EarthGlobe : SceneRoot<SR_EarthGlobe> {
 		for ( int l = 0 ; l < game.EarthPivots.Length ; l++ ) {
 			// Creates one globe per entry in game.EarthPivots. No references to the copies are
 			// kept here.
-			var globe = UnityExt.Instantiate(GlobeMesh, game.EarthPivots[l], true, false);
+			UnityExt.Instantiate(GlobeMesh, game.EarthPivots[l], true, false);
 		}
 	}
 
@@ -32,8 +32,7 @@ public class SR_EarthGlobe : SceneRoot<SR_EarthGlobe> {
 		if ( !Require() ) {
 			return null;
 		}
-		SR_EarthGlobe instance = GetInstance();
-		return instance;
+		return GetInstance();
 	}
 	public static new SR_EarthGlobe GetInstance() {
 		return SceneRoot<SR_EarthGlobe>.GetInstance(SceneName);

@@ -22,8 +22,7 @@ public class SR_MenuAnimation : SceneRoot<SR_MenuAnimation> {
 		if ( !Require() ) {
 			return null;
 		}
-		SR_MenuAnimation instance = GetInstance();
-		return instance;
+		return GetInstance();
 	}
 	public static new SR_MenuAnimation GetInstance() {
 		return SceneRoot<SR_MenuAnimation>.GetInstance(SceneName);
