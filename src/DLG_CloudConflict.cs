@@ -33,13 +33,13 @@ public class DLG_CloudConflict : DialogBox
 	public void InitialiseAndShow(GameMeta local, GameMeta cloud, Action<Results> onResult)
 	{
 		OnResult = onResult;
-		StritifyStats(local, LocalTexts);
-		StritifyStats(cloud, CloudTexts);
+		StringifyStats(local, LocalTexts);
+		StringifyStats(cloud, CloudTexts);
 
 		base.Show();
 	}
 
-	void StritifyStats(GameMeta game, ItemTexts texts)
+	void StringifyStats(GameMeta game, ItemTexts texts)
 	{
 		// DeviceName is optional here; the other labels must be assigned.
 		if (texts.DeviceName) texts.DeviceName.text =game.DeviceName;

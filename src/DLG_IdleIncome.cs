@@ -28,10 +28,10 @@ public class DLG_IdleIncome : DialogBox
 		}
 
 		// The coins row needs both coins and days to be positive.
-		bool showTC=coins > 0 && days > 0;
+		bool showCoins=coins > 0 && days > 0;
 		TXT_Biomas.text = "+0";
-		RT_Coins.gameObject.SetActive(showTC);
-		if (showTC)
+		RT_Coins.gameObject.SetActive(showCoins);
+		if (showCoins)
 		{
 			TXT_Coins.text = UIGEarth.StringifyCost(coins);
 			// Gives "1 day" or, for example, "3 days".
