@@ -11,11 +11,11 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class MainScene
 {
+    const int LayerUI = 5;
+
     /// <summary>
     /// Objects that clones are made from. The holder is inactive, so the prefabs never run.
     /// </summary>
-    const int LayerUI = 5;
-
     static Transform prefabs;
 
     static Scene scene;
