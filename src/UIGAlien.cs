@@ -124,10 +124,10 @@ public class UIGAlien : UIGamePage
         if (Stage == null)
             return;
 
-        // Hide the buttons unless we have both botss and soldiers
-        bool botss = Stage.Entities.Any<TerranBot>();
+        // Hide the buttons unless we have both bots and soldiers
+        bool bots = Stage.Entities.Any<TerranBot>();
         bool soldiers = Stage.Entities.Any<TerranSoldier>();
-        bool showButtons = botss && soldiers;
+        bool showButtons = bots && soldiers;
 
         Vector2 pivot = RT_UnitButtons.pivot;
         // Easing the pivot y between 0 and 1 slides the panel by its own height.
@@ -138,7 +138,7 @@ public class UIGAlien : UIGamePage
         {
             // With only one kind present, the selection is forced to bots (0) when there are bots,
             // else 1. It is also 1 when there are neither.
-            Stage.SelectedUnitType = botss ? 0 : 1;
+            Stage.SelectedUnitType = bots ? 0 : 1;
         }
     }
 

@@ -180,8 +180,8 @@ public class UIGame : MonoBehaviour
             // +1 when the new tab comes after the old one among its siblings, -1 when it comes
             // before, 0 if either tab is missing.
             int dir = oldTab == null || newTab == null ? 0 : (oldTab.transform.GetSiblingIndex() < newTab.transform.GetSiblingIndex() ? 1 : -1);
-            Rect sbrrect = ((RectTransform)transform.parent).rect;
-            float width = sbrrect.width;
+            Rect parentRect = ((RectTransform)transform.parent).rect;
+            float width = parentRect.width;
 
             for (int i = 0; i < 2; i++)
             {
@@ -191,7 +191,7 @@ public class UIGame : MonoBehaviour
                     Vector2 pos = Vector2.zero;
                     // At activ 0 (tab fully open) the tab rests at tabDist. At 1 it sits one
                     // parent height plus its top offset lower.
-                    pos.y = Mathf.Lerp(tabDist, -(sbrrect.height + tab2.RTInfo.OffsetMax.y), activ);
+                    pos.y = Mathf.Lerp(tabDist, -(parentRect.height + tab2.RTInfo.OffsetMax.y), activ);
                     // (i * 2 - 1) is -1 for the old tab and +1 for the new one. With dir 1 the old
                     // tab leaves to the left and the new one enters from the right, at most one
                     // parent width away.

@@ -80,8 +80,8 @@ public class UIRank : MonoBehaviour
 		}
 
 		// After any restart, the rank is pinned to the last sprite index.
-		var popCount = game.Stats.RestartCount > 0 ? RankSprites.Length - 1 : game.GetUnlockedStageId();
-		if (popCount != Rank)
+		var newRank = game.Stats.RestartCount > 0 ? RankSprites.Length - 1 : game.GetUnlockedStageId();
+		if (newRank != Rank)
 		{
 			if (Rank != -1)
 			{
@@ -94,7 +94,7 @@ public class UIRank : MonoBehaviour
 				}
 			}
 			// else -- initialising, don't need to do any "animation" for rankup.
-			Rank = popCount;
+			Rank = newRank;
 		}
 	}
 }
