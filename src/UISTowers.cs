@@ -106,10 +106,10 @@ public class UISTowers : UITab {
     }
 
     /// <summary>
-    /// Brings the list to utowerC entries (by default one past the unlocked id), capped at
+    /// Brings the list to itemCount entries (by default one past the unlocked id), capped at
     /// AllTowerTypes.Length, then moves the ad-reward overlay onto the right entry.
     /// </summary>
-    public void RequireItems(int utowerC = -1) {
+    public void RequireItems(int itemCount = -1) {
         // Built once from every stage in order, then every tower in that stage; this order defines
         // TowerId.
         if (AllTowerTypes == null || AllTowerTypes.Length == 0) {
@@ -122,10 +122,10 @@ public class UISTowers : UITab {
 
         try {
             // if unset, show one more than the unlocked tower id
-            if (utowerC == -1) { utowerC = UnlockedTowersId + 1; }
+            if (itemCount == -1) { itemCount = UnlockedTowersId + 1; }
 
             // Clear additional items
-            while (Items.Count > utowerC && Items.Count > 0) {
+            while (Items.Count > itemCount && Items.Count > 0) {
                 // Trimming only from the end keeps each remaining entry's TowerId equal to its
                 // list index.
                 var item = Items[Items.Count - 1];
@@ -134,7 +134,7 @@ public class UISTowers : UITab {
             }
 
             // Generate new items
-            while (Items.Count < utowerC && Items.Count < AllTowerTypes.Length) {
+            while (Items.Count < itemCount && Items.Count < AllTowerTypes.Length) {
                 var item = ItemPrefab.Instantiate<UISTowers_Item>(ItemListParent, false);
                 // Items.Count is the next free index, so TowerId matches position.
                 item.SetValue(new UISTowers.Item(this, Items.Count));
@@ -144,8 +144,8 @@ public class UISTowers : UITab {
 
             // An ad reward is offered only when an ad is ready and a tower beyond the first is
             // unlocked; it goes on the newest unlocked tower.
-            bool newo = AdTask != null && AdTask.GetIsReady() && UnlockedTowersId >= 1;
-            var next = newo ? Items[UnlockedTowersId] : null;
+            bool offerReward = AdTask != null && AdTask.GetIsReady() && UnlockedTowersId >= 1;
+            var next = offerReward ? Items[UnlockedTowersId] : null;
 
             // The overlay leaves the old entry first, so at most one entry carries it.
             if (RewardItem != null && RewardItem != next) {
