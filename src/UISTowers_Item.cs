@@ -95,27 +95,27 @@ public class UISTowers_Item : MonoBehaviour {
         Icon.sprite = Item.Thumbnail;
         // None means not golden. Unlocked tints the icon and description; Enabled also tints the
         // title and shows the marker.
-        bool isEnabled = Type.GoldenState != TowerType.GoldenStates.None;
-        bool isEnabled2 = Type.GoldenState == TowerType.GoldenStates.Enabled;
+        bool isGolden = Type.GoldenState != TowerType.GoldenStates.None;
+        bool isGoldenEnabled = Type.GoldenState == TowerType.GoldenStates.Enabled;
         float beingBought = TimeSinceBuy;
         // Purchase wobble: scale swings up to 30% at 50 rad/s, damped by 0.008^t. After 1 s the
         // swing is 0.3 * 0.008 = 0.0024, so it settles at 1.
         Icon.transform.localScale = Vector3.one * (1 - 0.3f * Mathf.Sin(beingBought * 50) * Mathf.Pow(0.008f, beingBought));
 
         if (Type != null) {
-            Icon.material = isEnabled ? GoldUIMaterial : null;
+            Icon.material = isGolden ? GoldUIMaterial : null;
         }
         if (GoldenMarker != null) {
-            GoldenMarker.gameObject.SetActive(isEnabled2);
+            GoldenMarker.gameObject.SetActive(isGoldenEnabled);
         }
-        if (BTN_GoldToggle != null && BTN_GoldToggle.interactable != isEnabled) {
-            BTN_GoldToggle.interactable = isEnabled;
+        if (BTN_GoldToggle != null && BTN_GoldToggle.interactable != isGolden) {
+            BTN_GoldToggle.interactable = isGolden;
         }
         if (TXT_Title != null) {
-            TXT_Title.color = isEnabled2 ? GoldColour : Color.white;
+            TXT_Title.color = isGoldenEnabled ? GoldColour : Color.white;
         }
         if (TXT_Description != null) {
-            TXT_Description.color = isEnabled ? GoldColour : Color.white;
+            TXT_Description.color = isGolden ? GoldColour : Color.white;
         }
 
         // Changed stores the new value and returns true only on a difference, so labels are
