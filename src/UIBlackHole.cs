@@ -61,7 +61,7 @@ public class UIBlackHole : MonoBehaviour
             if (BTN_Stable != null)
             {
                 // Appears only once tutorial step 7000 has been passed.
-                BTN_Stable.gameObject.SetActive(Game.Tutorial.HasPassed(7000));
+                BTN_Stable.gameObject.SetActive(Game.Tutorial.HasPassed(Tutorial.TutId_Stability));
             }
         }
     }

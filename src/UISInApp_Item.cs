@@ -395,7 +395,7 @@ public class UISInApp_Item : MonoBehaviour, IInterceptUpgrade
 
             if (!string.IsNullOrEmpty(Item.PrereqShortName))
             {
-                offsetMin.x = 40.0f;
+                offsetMin.x = UISInApp.PrereqPanelOffset;
                 TXT_PrereqTitle.text = Item.PrereqShortName;
                 prereqT.gameObject.SetActive(true);
             }
