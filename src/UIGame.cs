@@ -371,9 +371,8 @@ public class UIGame : MonoBehaviour
     /// </summary>
     public void SetBarActivation(float activation)
     {
-        float unlerp = activation;
-        Vector2 lmin = Vector2.Lerp(rtInfo.Transform.anchorMin, new Vector2(0, 1), unlerp);
-        Vector2 lmax = Vector2.Lerp(rtInfo.Transform.offsetMin, new Vector2(0, 2000), unlerp);
+        Vector2 lmin = Vector2.Lerp(rtInfo.Transform.anchorMin, new Vector2(0, 1), activation);
+        Vector2 lmax = Vector2.Lerp(rtInfo.Transform.offsetMin, new Vector2(0, 2000), activation);
         rtInfo.Transform.anchorMin = lmin;
         rtInfo.Transform.offsetMin = lmax;
     }
