@@ -66,14 +66,14 @@ public class AlienStage : Stage, IValueContainer
 	/// maxDist2 is a squared distance. Only living units on a different, non-negative team are
 	/// considered. On equal distances the later entity wins.
 	/// </summary>
-	public T GetNearestEnemey<T>(AlienEntity source, float maxDist2 = 3.40282347E+38f) where T : AlienEntity
+	public T GetNearestEnemey<T>(AlienEntity source, float maxDist2 = float.MaxValue) where T : AlienEntity
 	{
-		T t = null;
-		float num = maxDist2;
+		T nearest = null;
+		float nearestDist2 = maxDist2;
 		for (int i = 0; i < Entities.Count; i++)
 		{
-			T t2 = Entities[i] as T;
-			IAlienDamageable alienDamageable = t2 as IAlienDamageable;
+			T candidate = Entities[i] as T;
+			IAlienDamageable alienDamageable = candidate as IAlienDamageable;
 			if (alienDamageable == null)
 			{
 				continue;
@@ -86,19 +86,19 @@ public class AlienStage : Stage, IValueContainer
 			{
 				continue;
 			}
-			if (source is IAlienTargeter && !((IAlienTargeter)source).CanTarget(t2))
+			if (source is IAlienTargeter && !((IAlienTargeter)source).CanTarget(candidate))
 			{
 				continue;
 			}
-			float num2 = (t2.transform.position - source.transform.position).sqrMagnitude;
-			if (num2 > num)
+			float dist2 = (candidate.transform.position - source.transform.position).sqrMagnitude;
+			if (dist2 > nearestDist2)
 			{
 				continue;
 			}
-			t = t2;
-			num = num2;
+			nearest = candidate;
+			nearestDist2 = dist2;
 		}
-		return t;
+		return nearest;
 	}
 
 	public static Vector3 GetNearestPoint(Vector3 pos)
