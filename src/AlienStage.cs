@@ -209,9 +209,9 @@ public class AlienStage : Stage, IValueContainer
 
 	public EvalVariable GetValue(ref TextParser text)
 	{
-		if (text.Match("Bot.Count")) return (EvalVariable)Entities.CountWhere<TerranBot>();
-		if (text.Match("AlienBuilding.Count")) return (EvalVariable)Entities.CountWhere<AlienBuilding>();
-		if (text.Match("TerranTower.Count")) return (EvalVariable)Entities.CountWhere<TerranTower>();
+		if (text.Match("Bot.Count")) return Entities.CountWhere<TerranBot>();
+		if (text.Match("AlienBuilding.Count")) return Entities.CountWhere<AlienBuilding>();
+		if (text.Match("TerranTower.Count")) return Entities.CountWhere<TerranTower>();
 		return EvalVariable.Invalid;
 	}
 
