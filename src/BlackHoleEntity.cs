@@ -31,7 +31,7 @@ public class BlackHoleEntity : MonoBehaviour
         var realDist = Mathf.Pow(dist, 1 / FallPower) / FallSpeed;
         var angle = Mathf.Atan2(terrainSpaceP.x, terrainSpaceP.y);
         // Converts TurnSpeed from degrees to radians. Entities orbit at a third of that rate.
-        angle += 0.017453292f * BlackHole.TurnSpeed * Time.deltaTime / 3;
+        angle += Mathf.Deg2Rad * BlackHole.TurnSpeed * Time.deltaTime / 3;
         terrainSpaceP = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle)) * (dist + MinDist);
         transform.position = BlackHole.transform.TransformPoint(terrainSpaceP.Z(Easing.PowerIn(-0.2f, 0.1f, 5, Mathf2.Unlerp(MinDist, 0, realDist))));
         transform.LookAt(BlackHole.transform.TransformPoint(new Vector3(0, 0, 0.4f)));
