@@ -122,16 +122,16 @@ public class Reveal_TowerUnlocked : MonoBehaviour
             TEffect effect = tower.LaserEffect;
             if (effect is TEProjectile)
             {
-                TEProjectile tEProjectile   = (TEProjectile)effect;
+                TEProjectile projectileEffect     = (TEProjectile)effect;
                 // Bullets are routed to this effect's own particle system, so they draw in the
                 // overlay rather than the shared batch.
-                tEProjectile.BulletBatch    = null;
-                tEProjectile.BulletParticles= BulletBatchOverride;
+                projectileEffect.BulletBatch      = null;
+                projectileEffect.BulletParticles  = BulletBatchOverride;
             }
             else if (effect is TEBarrel6x6)
             {
-                TEBarrel6x6 tEBarrel6x6     = (TEBarrel6x6)effect;
-                tEBarrel6x6.Particles       = BulletBatchOverride;
+                TEBarrel6x6 barrelEffect          = (TEBarrel6x6)effect;
+                barrelEffect.Particles            = BulletBatchOverride;
             }
 
             // Hide in-world tower visual.
