@@ -214,17 +214,17 @@ public class CameraManager : MonoBehaviour
         var cameraBounds = GetCameraBounds();
         if (cameraBounds != null && cameraBounds.isActiveAndEnabled)
         {
-            var orthoSize = cameraBounds.CurrentRect;
+            var currentRect = cameraBounds.CurrentRect;
             var rect = cameraBounds.FullRect;
             if (MainCamera.enabled)
             {
                 // Viewport rects are normalised, so this keeps at least 8 pixels of height. On a
                 // 1080-pixel screen that is 8 / 1080 ≈ 0.0074.
-                orthoSize.height = Mathf.Max(orthoSize.height, 8f / Screen.height);
-                MainCamera.rect = orthoSize;
+                currentRect.height = Mathf.Max(currentRect.height, 8f / Screen.height);
+                MainCamera.rect = currentRect;
                 // Multiplies the current field of view by the visible share of the full rect. It
                 // must run once per frame after the view is set, because repeated calls compound.
-                MainCamera.fieldOfView *= orthoSize.height / rect.height;
+                MainCamera.fieldOfView *= currentRect.height / rect.height;
             }
         }
     }
