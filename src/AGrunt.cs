@@ -70,7 +70,7 @@ public class AGrunt : AlienEntity, IAlienDamageable
         {
             if(Random.value < Time.deltaTime * 3)
             {
-                AlienEntity closest = null;
+                AlienEntity pick = null;
                 for (int j = 0; j < Stage.Entities.Count; j++)
                 {
                     var entity = Stage.Entities[j] as AlienEntity;
@@ -82,12 +82,12 @@ public class AGrunt : AlienEntity, IAlienDamageable
 
                     if (!IsInRange(entity.transform.position) || !IsNearRally(entity.transform.position, 3f))
                         continue;
-                    if (closest == null || Random.value < 0.5f)
-                        closest = entity;
+                    if (pick == null || Random.value < 0.5f)
+                        pick = entity;
                 }
 
-                if (closest != null)
-                    SetTarget(new AlienStage.Target(closest));
+                if (pick != null)
+                    SetTarget(new AlienStage.Target(pick));
             }
 
             // Wanders when idle or after 4 s on one target, on average once every 2 s. It makes up
