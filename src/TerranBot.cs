@@ -123,7 +123,7 @@ public class TerranBot : TerranUnit
 		{
 			float dist = (construction.Platform.transform.position - transform.position).XZ().sqrMagnitude;
 			
-			if (dist < AttackDelay)
+			if (dist < 0.2f)
 			{
 				if (!construction.Platform.HasTower)
 				{

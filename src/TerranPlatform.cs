@@ -137,16 +137,16 @@ public class TerranPlatform : AlienEntity {
 
 		// Scale down when a tower is built.
 		if(towerBuildTime != -1) {
-			// The frame shrinks from full size to zero over AttackDelay seconds after the build,
+			// The frame shrinks from full size to zero over 0.2 s after the build,
 			// then stays at zero.
-			towerMul *= TimeSinceTowerBuild >= AttackDelay ? 0 : Easing.PowerIn(1, 0, 2, Mathf.InverseLerp(0, AttackDelay, TimeSinceTowerBuild));
+			towerMul *= TimeSinceTowerBuild >= 0.2f ? 0 : Easing.PowerIn(1, 0, 2, Mathf.InverseLerp(0, 0.2f, TimeSinceTowerBuild));
 		}
 
 		// Apply flickering.
 		if(towerMul > 0) {
 			// Skipped once the frame has shrunk away. Otherwise it dips the scale between 1 and
 			// 0.95.
-			towerMul *= Easing.PowerInOut(1, 0.95f, 2, Mathf.InverseLerp(0, AttackDelay, timeS) * Mathf.InverseLerp(0.4f, AttackDelay, timeS));
+			towerMul *= Easing.PowerInOut(1, 0.95f, 2, Mathf.InverseLerp(0, 0.2f, timeS) * Mathf.InverseLerp(0.4f, 0.2f, timeS));
 		}
 		
 		// The cached size keeps the result relative to the authored size.

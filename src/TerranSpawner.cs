@@ -131,11 +131,11 @@ public class TerranSpawner : TerranPlatformItem {
 		if(GlowRenderer != null) {
 			var col = GlowRenderer.color;
 
-			// Alpha swings around 0.8 by AttackDelay with a 2 s period, faded in between 1.0 and
+			// Alpha swings around 0.8 by 0.2 with a 2 s period, faded in between 1.0 and
 			// 1.3 s after the spawner became interactable.
 			if(CanBeInteractedWith) {
 				// OK to spawn: pulse the glow.
-				col.a = (0.8f + AttackDelay * Mathf.Sin(Time.time * Mathf.PI)) * Mathf.InverseLerp(1.0f, 1.3f, TimeSinceCanInteract);
+				col.a = (0.8f + 0.2f * Mathf.Sin(Time.time * Mathf.PI)) * Mathf.InverseLerp(1.0f, 1.3f, TimeSinceCanInteract);
 
 				GlowRenderer.enabled = true;
 				GlowRenderer.color = col;

@@ -136,7 +136,7 @@ public class TerranTower : TerranPlatformItem {
 
 		if(activeTarget.IsValid) {
 			Pivot.rotation = Quaternion.Lerp(Pivot.rotation
-				, Quaternion.LookRotation(activeTarget.GetPosition() - Pivot.transform.position + Vector3.down * AttackDelay) * initPivotRot
+				, Quaternion.LookRotation(activeTarget.GetPosition() - Pivot.transform.position + Vector3.down * 0.2f) * initPivotRot
 				, Easing.StatefulPowerInOut(time, Time.deltaTime, 0.5f, 2)
 			);
 		}
