@@ -107,8 +107,7 @@ public class Tower : StageEntity
 
     public GruntType SelectGruntTarget(float rnd = -1)
     {
-        var gt = Stage.SelectChance(GruntTargets, rnd);
-        return gt;
+        return Stage.SelectChance(GruntTargets, rnd);
     }
 
     public virtual float EstimateIncomePerSecond()

@@ -156,8 +156,7 @@ public class WorldDrag : CameraDraggable
 		if (minx > maxx) minx = maxx = (minx + maxx) / 2;
 		if (miny > maxy) miny = maxy = (miny + maxy) / 2;
 
-		var wrect = Rect.MinMaxRect(minx, miny, maxx, maxy);
-		return wrect;
+		return Rect.MinMaxRect(minx, miny, maxx, maxy);
 	}
 
 	Vector3 ProjectToY(Vector3 origin, Vector3 direction, float yConst)
