@@ -481,7 +481,7 @@ public class TowerDrag : MonoBehaviour, IInteractionBegin, IInteractionUpdate, I
 		var tower = Dragging.Tower;
 		if (stage.TowerSlots.Length > 0)
 		{
-			TowerSlot mindist = null;
+			TowerSlot nearest = null;
 			// Clears and unlocks the previous destination before rescanning.
 			Dragging.SetDestination(null);
 
@@ -512,19 +512,19 @@ public class TowerDrag : MonoBehaviour, IInteractionBegin, IInteractionUpdate, I
 				// get distance to slot
 				float ds = (pos - slot.transform.position).sqrMagnitude;
 
-				bool t = (sltow != null) || (mindist == null);
+				bool t = (sltow != null) || (nearest == null);
 				// A slot wins if its squared distance is below the best so far, or below three
 				// times that when the slot holds a tower or nothing has been picked yet. This
 				// favours merge targets: with a best of 4, an occupied slot at 10 wins (10 < 12),
 				// but an empty one at 5 does not.
 				if (ds < (dsqr * (t ? 3 : 1)))
 				{
-					mindist = slot;
+					nearest = slot;
 					dsqr = ds;
 				}
 			}
 
-			Dragging.SetDestination(mindist);
+			Dragging.SetDestination(nearest);
 		}
 		else
 		{
