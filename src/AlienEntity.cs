@@ -127,7 +127,7 @@ public abstract class AlienEntity : StageEntity
 			// squared). This avoids asking for a new path every frame.
 			if ((agent.destination - (destination)).sqrMagnitude > 0.0625f)
 			{
-				agent.stoppingDistance = (target.Entity != null) ? AttackDelay : 0.15f;
+				agent.stoppingDistance = (target.Entity != null) ? 0.2f : 0.15f;
 				agent.SetDestination(destination);
 			}
 			agent.isStopped = false;
