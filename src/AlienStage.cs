@@ -66,7 +66,7 @@ public class AlienStage : Stage, IValueContainer
 	/// maxDist2 is a squared distance. Only living units on a different, non-negative team are
 	/// considered. On equal distances the later entity wins.
 	/// </summary>
-	public T GetNearestEnemey<T>(AlienEntity source, float maxDist2 = float.MaxValue) where T : AlienEntity
+	public T GetNearestEnemy<T>(AlienEntity source, float maxDist2 = float.MaxValue) where T : AlienEntity
 	{
 		T nearest = null;
 		float nearestDist2 = maxDist2;

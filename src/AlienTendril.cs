@@ -69,7 +69,7 @@ public class AlienTendril : AlienEntity, IAlienDamageable
 			if (!Target.IsValid)
 			{
 				// Range is squared to match the squared-distance search.
-				AlienEntity targetEntity = this.Stage.GetNearestEnemey<AlienEntity>(this, Range * Range);
+				AlienEntity targetEntity = this.Stage.GetNearestEnemy<AlienEntity>(this, Range * Range);
 				if (targetEntity != null)
 				{
 					SetTarget(new AlienStage.Target(targetEntity));

@@ -1,5 +1,5 @@
 /// <summary>
-/// An alien-mode entity that limits which enemies it may pick. AlienStage.GetNearestEnemey asks
+/// An alien-mode entity that limits which enemies it may pick. AlienStage.GetNearestEnemy asks
 /// it about each candidate.
 /// </summary>
 public interface IAlienTargeter

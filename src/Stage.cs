@@ -417,8 +417,8 @@ public class Stage : MonoBehaviour
 
             if (this.MergePrefab != null)
             {
-                var mergeEfect = UnityExt.Instantiate(this.MergePrefab, this.World);
-                mergeEfect.Initialise(mergedTower, tower1, tower2, nextType == null);
+                var mergeEffect = UnityExt.Instantiate(this.MergePrefab, this.World);
+                mergeEffect.Initialise(mergedTower, tower1, tower2, nextType == null);
             }
             else
             {

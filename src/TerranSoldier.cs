@@ -42,7 +42,7 @@ public class TerranSoldier : TerranUnit {
 		if(!target.IsValid) {
 			// A nearby enemy is searched for only when the current target is invalid. A valid
 			// target is kept.
-			AlienEntity newTarget = Stage.GetNearestEnemey<AlienEntity>(this, 1.5f);
+			AlienEntity newTarget = Stage.GetNearestEnemy<AlienEntity>(this, 1.5f);
 
 			if(newTarget != null) {
 				target = new AlienStage.Target(newTarget);

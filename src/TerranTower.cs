@@ -116,7 +116,7 @@ public class TerranTower : TerranPlatformItem {
 		if(!(target.Entity is IAlienDamageable) && (TimeSinceTarget < 0.1f || UnityEngine.Random.value < Time.deltaTime * 2)) {
 			// The search runs in the first 0.1 s after a target change. After that it runs on
 			// average about twice per second, with a chance of deltaTime * 2 each frame.
-			var newTarget = Stage.GetNearestEnemey<AlienEntity>(this, Range * Range);
+			var newTarget = Stage.GetNearestEnemy<AlienEntity>(this, Range * Range);
 
 			if(newTarget != null) {
 				SetTarget(new AlienStage.Target(newTarget));

@@ -64,7 +64,7 @@ public class Track : MonoBehaviour {
 	/// Inside a straight node this returns the node's end. Inside a curved node it returns the
 	/// node's start, which can lie behind from. Past the track end it returns from unchanged.
 	/// </summary>
-	public float GetNextInflecton( float from ) {
+	public float GetNextInflection( float from ) {
 		float sd = 0;
 		for ( int i = 0 ; i < nodes.Count ; i++ ) {
 			Node node = nodes[i];

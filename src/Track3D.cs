@@ -60,7 +60,7 @@ public class Track3D : MonoBehaviour {
 		Node node = nodes[i];
 		return transform.TransformDirection(node.DirectionAt(distance));
 	}
-	public float GetNextInflecton( float from ) {
+	public float GetNextInflection( float from ) {
 		float sd = 0;
 		for ( int i = 0 ; i < nodes.Count ; i++ ) {
 			Node node = nodes[i];
