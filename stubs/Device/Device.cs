@@ -1,4 +1,4 @@
-// Stand-in for the phone: the device commands (PLAN.md "Device commands") that drive frames, taps, touches and keys.
+// Stand-in for the phone: the device commands (the README's table under "Start") that drive frames, taps, touches and keys.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
